@@ -1,0 +1,4 @@
+namespace IxviTec.Client.Event
+{
+	public delegate void ErrorFrameReceivedDelegate(object sender, ErrorFrameEventArgs args);
+}

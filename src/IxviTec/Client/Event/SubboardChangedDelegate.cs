@@ -1,0 +1,4 @@
+namespace IxviTec.Client.Event
+{
+	public delegate void SubboardChangedDelegate(object sender, SubboardChangedEventArgs args);
+}
