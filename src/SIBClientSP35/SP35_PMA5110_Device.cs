@@ -19,6 +19,8 @@ namespace SIBClientSP35
     using IxviTec.Server.Util;
 
     using SIBInterfaceSP35;
+    using I2CReadCommand = SIBClientSP35.Commands.I2CReadCommand;
+    using I2CWriteCommand = SIBClientSP35.Commands.I2CWriteCommand;
 
     /// <summary>
     /// Concrete implementation of the the SP3x sub board for SIB Programming for PMA5110.
@@ -66,14 +68,14 @@ namespace SIBClientSP35
         {
             // The required FPGA version comes from an embedded resource string, and a non-numeric
             // value makes Convert throw here.
-            get { return Convert.ToInt32(SP35Device.Properties.Resources.FpgaVersion); }
+            get { return Convert.ToInt32(SP35DeviceResources.FpgaVersion); }
         }
 
         /// <inheritdoc />
         public override byte[] GetFpgaProgram(MasterBoardType type)
         {
             // The same FPGA image is returned for every master board type.
-            return SP35Device.Properties.Resources.FpgaConfig;
+            return SP35DeviceResources.FpgaConfig;
         }
         /// <summary>
         /// Gets the required firmware version.

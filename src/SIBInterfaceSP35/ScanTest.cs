@@ -10,6 +10,7 @@ namespace SIBInterfaceSP35
 	public enum ScanTest : byte
 	{
 		Normal			= 0x00,
+		NoScan			= Normal,
 		ModeDependent	= 0x01,
 		ScanTest		= 0x02
 	}

@@ -15,6 +15,7 @@ namespace SIBInterfaceSP35
 		Overflow = 0x02,
 		WireBond = 0x04,
 		DiagnosticResistor = 0x08,
-		InputError = 0x20
+		InputError = 0x20,
+		Undefined = 0xFF
 	}
 }

@@ -9,11 +9,14 @@ namespace IxviTec.Client
 	public enum GpioPort : byte
 	{
 		A = 0,
+		GPIO_PORT_0 = A,
 		B = 1,
+		GPIO_PORT_1 = B,
 		C = 2,
 		D = 3,
 		E = 4,
 		F = 5,
+		PortF = F,
 		Led = 6,
 		Switch = 7,
 		Vadj = 8,

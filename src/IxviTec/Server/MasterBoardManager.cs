@@ -7,6 +7,7 @@ using IxviTec.Client;
 using IxviTec.Client.Event;
 using IxviTec.Server.Commands;
 using IxviTec.Server.Util;
+using Status = IxviTec.Server.Util.FTD2XXNative.FT_STATUS;
 
 namespace IxviTec.Server
 {
@@ -661,7 +662,7 @@ namespace IxviTec.Server
 		private void CloseMasterBoard(MasterBoard masterBoard)
 		{
 			// Disposed before the event, so listeners always receive a closed board.
-			masterBoard.Dispose();
+			((IDisposable)masterBoard).Dispose();
 			this.FireMasterBoardDisconnected(this, new MasterBoardChangedEventArgs(masterBoard));
 		}
 

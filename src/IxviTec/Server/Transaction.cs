@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Check = IxviTec.Server.Diagnostics.ConditionalDebug;
 using IxviTec.Client;
 using IxviTec.Server.Commands;
 
