@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using PeldeLor.Core;
-using IxviTec.Client.I2C;
 using System.Threading;
 using System.ComponentModel;
 using SIBInterfaceSP35;
@@ -251,7 +250,7 @@ namespace PeldeLor
 
                 if (SubDevice is  SIBInterfaceSP35.ISP35Device  )
                 {
-                    ((SIBInterfaceSP35.ISP35Device)SubDevice).Reset(SIBInterfaceSP35.OperationMode.TestMode);
+                    ((SIBInterfaceSP35.ISP35Device)SubDevice).Reset(SIBInterfaceSP35.OperationMode.Test);
                 }
                 else
                 {
@@ -924,7 +923,7 @@ namespace PeldeLor
                 if (SubDevice is ISP35Device)
                 {
                     ((ISP35Device)SubDevice).Reset(
-                        SIBInterfaceSP35.OperationMode.ProgrammingMode);
+                        SIBInterfaceSP35.OperationMode.Program);
                 }
                 else
                 {
@@ -954,7 +953,7 @@ namespace PeldeLor
                 if (SubDevice is ISP35Device)
                 {
                     ((ISP35Device)SubDevice).Reset(
-                        SIBInterfaceSP35.OperationMode.NormalMode);
+                        SIBInterfaceSP35.OperationMode.Normal);
                 }
                 else
                 {

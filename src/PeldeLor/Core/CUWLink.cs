@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using System.Threading;
+using FTD2XX_NET;
 
 namespace PeldeLor.Core
 {

@@ -164,7 +164,7 @@ namespace PeldeLor.Core
 
         public void RequestCustomerCodeFlashReadout()
         {
-            if (_ProgMainboard is SP49CMSISDAPBoard || _ProgMainboard is SP40CMSISDAPBoard || _ProgMainboard is SP49CMSISDAPBoard || _ProgMainboard is SP37SIBBoard || _ProgMainboard is SP4xProgBoard)
+            if (_ProgMainboard is SP49CMSISDAPBoard || _ProgMainboard is SP40CMSISDAPBoard || _ProgMainboard is SP40SIBBoard || _ProgMainboard is SP37SIBBoard || _ProgMainboard is SP4xProgBoard)
             {
                 if (Worker.IsBusy)
                 {

@@ -1,7 +1,5 @@
 using PeldeLor;
-using PeldeLor.Configuration;
 using PeldeLor.Core;
-using PeldeLor.Dialogs;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -145,7 +143,7 @@ namespace PeldeLor.Core
             {
                 // The board is identified by its ToString() value here, while the sub-board probe
                 // uses BoardSN.
-                if (BoardInterface.Interface_ConnectToTargetboard(_SelectedMainBoard.ToString(), SP4xProgBoardI2CBaudrate, true) != SP4xFTDIBoardInterface_ManagerStatus.SP4xFTDIBoardInterface_OK)
+                if (BoardInterface.Interface_ConnectToTargetboard(_SelectedMainBoard.ToString(), SP4xProgBoardI2CBaudrate, true) != FT_STATUS.FT_OK)
                 {
                     throw new Exception("Connect to SP4x-Prog-board failed");
                 }
@@ -518,34 +516,34 @@ namespace PeldeLor.Core
             }
             else if (_SelectedMainBoard is SP4xProgBoardDevice)
             {
-                if (BoardInterface.Interface_ConnectToTargetboard(((SP4xProgBoardDevice)_SelectedMainBoard).BoardSN, SP4xProgBoardI2CBaudrate, true) != SP4xFTDIBoardInterface_ManagerStatus.SP4xFTDIBoardInterface_OK)
+                if (BoardInterface.Interface_ConnectToTargetboard(((SP4xProgBoardDevice)_SelectedMainBoard).BoardSN, SP4xProgBoardI2CBaudrate, true) != FT_STATUS.FT_OK)
                 {
                     return "n.a.";
                 }
 
-                SP4xFTDIBoardInterface_ManagerStatus status = 0;
+                FT_STATUS status = 0;
                 status = BoardInterface.SP40Board_SetPinMode(SP4xFTDIBoardInterface_NET.SP40Board_TargetPinMode.ResetDUT);
-                if (status != SP4xFTDIBoardInterface_ManagerStatus.SP4xFTDIBoardInterface_OK)
+                if (status != FT_STATUS.FT_OK)
                 {
                     return "n.a.";
                 }
                 Thread.Sleep(20);
                 status = BoardInterface.SP40Board_SetPinMode(SP4xFTDIBoardInterface_NET.SP40Board_TargetPinMode.RunDUTNonIsolated);
-                if (status != SP4xFTDIBoardInterface_ManagerStatus.SP4xFTDIBoardInterface_OK)
+                if (status != FT_STATUS.FT_OK)
                 {
                     return "n.a.";
                 }
                 Thread.Sleep(20);
 
                 //put it into programming mode
-                if (BoardInterface.SP40Board_ExecuteMulI2CCommands(new SP4xFTDIBoardInterface_NET.SP4xI2CCommand[] { new SP4xFTDIBoardInterface_NET.SP4xI2CCommandEnterPM() }) != SP4xFTDIBoardInterface_ManagerStatus.SP4xFTDIBoardInterface_OK)
+                if (BoardInterface.SP40Board_ExecuteMulI2CCommands(new SP4xFTDIBoardInterface_NET.SP4xI2CCommand[] { new SP4xFTDIBoardInterface_NET.SP4xI2CCommandEnterPM() }) != FT_STATUS.FT_OK)
                 {
                     return "n.a.";
                 }
                  //read out the device ID directly
                 SP4xI2CCommand i2c_ReadDevId = new SP4xI2CCommandPMReadLine(0xB3E0);
                 status = BoardInterface.SP40Board_ExecuteMulI2CCommands(new SP4xFTDIBoardInterface_NET.SP4xI2CCommand[] { i2c_ReadDevId });
-                if (status != SP4xFTDIBoardInterface_ManagerStatus.SP4xFTDIBoardInterface_OK)
+                if (status != FT_STATUS.FT_OK)
                 {
                     return "n.a.";
                 }
