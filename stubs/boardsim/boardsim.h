@@ -17,6 +17,7 @@ const char *cfg_get(const section_t *s, const char *key, const char *def);
 long cfg_int(const section_t *s, const char *key, long def);           /* decimal or 0x hex */
 int cfg_hex(const section_t *s, const char *key, uint8_t *out, int max); /* "01 02 a0" -> bytes */
 int cfg_boards(const section_t **out);                                   /* loads once, returns count */
+int cfg_generation(void); /* changes when boardsim_reload() makes the boards come from the settings again */
 
 /* CRC-16/CCITT, poly 0x1021, MSB first, no final xor (the sensors' and frames' CRC). */
 uint16_t crc16_ccitt(uint16_t init, const uint8_t *d, int n);

@@ -7,7 +7,16 @@
 
 #define MAX_BOARDS 32
 static section_t boards[MAX_BOARDS];
-static int nboards = -1;
+static int nboards = -1, generation;
+
+/* For tests: the settings (BOARDSIM_SETTINGS as it is now) are read again and every board and
+ * sensor starts anew, as if the boards were plugged in again. */
+EXPORT void boardsim_reload(void) {
+  nboards = -1;
+  generation++;
+}
+
+int cfg_generation(void) { return generation; }
 
 static char *trim(char *s) {
   char *e;

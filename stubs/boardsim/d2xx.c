@@ -50,13 +50,14 @@ static pthread_cond_t qcond = PTHREAD_COND_INITIALIZER;
 static ft2232_t ft[MAX_FT];
 static identity_t ident[MAX_FT];
 static port_t ports[MAX_FT][2];
-static int nft = -1;
+static int nft = -1, gen = -1;
 
 static void init(void) {
   const section_t *s;
   int n;
   pthread_mutex_lock(&boardsim_lock);
-  if (nft < 0) {
+  if (gen != cfg_generation()) {
+    gen = cfg_generation();
     n = cfg_boards(&s);
     nft = 0;
     for (int i = 0; i < n && nft < MAX_FT; i++) {
@@ -64,6 +65,7 @@ static void init(void) {
       ft2232_t *b = &ft[nft];
       identity_t *id = &ident[nft];
       if (strcmp(kind, "uwlink") && strcmp(kind, "sib")) continue;
+      *b = (ft2232_t){ 0 };
       b->cfg = &s[i];
       b->kind = kind;
       id->vid = (uint16_t)cfg_int(b->cfg, "usb_vid", 0x058B);

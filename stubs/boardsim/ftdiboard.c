@@ -14,11 +14,13 @@ enum { Programming = 1, Test = 3 }; /* SP40_TargetMode */
 
 extern pthread_mutex_t boardsim_lock;
 static struct { const section_t *cfg; sensor_t *sensor; } bd[MAX_SP4X];
-static int nbd = -1, cur = -1; /* cur: the target board connected to, or -1 */
+static int gen = -1, nbd = -1, cur = -1; /* cur: the target board connected to, or -1 */
 
 static void init(void) {
   const section_t *s;
-  if (nbd >= 0) return;
+  if (gen == cfg_generation()) return;
+  gen = cfg_generation();
+  cur = -1;
   int n = cfg_boards(&s);
   nbd = 0;
   for (int i = 0; i < n && nbd < MAX_SP4X; i++)

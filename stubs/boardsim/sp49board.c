@@ -15,11 +15,12 @@ enum { OK, NOT_CONNECTED, I2C_NACK, INVALID_PARAMETER };
 
 extern pthread_mutex_t boardsim_lock;
 static struct { const section_t *cfg; sensor_t *sensor; int i2c_on; } bd[MAX_SP49];
-static int nbd = -1;
+static int gen = -1, nbd = -1;
 
 static void init(void) {
   const section_t *s;
-  if (nbd >= 0) return;
+  if (gen == cfg_generation()) return;
+  gen = cfg_generation();
   int n = cfg_boards(&s);
   nbd = 0;
   for (int i = 0; i < n && nbd < MAX_SP49; i++)
