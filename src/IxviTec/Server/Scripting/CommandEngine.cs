@@ -106,8 +106,9 @@ namespace IxviTec.Server.Scripting
 
 		/// <summary>
 		/// Methods sharing a command path form a chain through Next, in reflection order. Two
-		/// methods on one path with the same parameter count throw, even if their types differ,
-		/// because lookup compares counts only.
+		/// methods on one path with the same parameter count and both with or both without a
+		/// transaction parameter throw, even if their types differ, because lookup compares only
+		/// these.
 		/// </summary>
 		private void AddMethod(string commandPath, MethodInfo methodInfo)
 		{
@@ -126,8 +127,9 @@ namespace IxviTec.Server.Scripting
 				// Same command name...check if same number of parameters.
 				while (duplicateCandidate != null)
 				{
-					// Compare number of parameters.
-					if (newItem.Parameters.Length == duplicateCandidate.Parameters.Length)
+					// Compare number of parameters and the transaction parameter.
+					if (newItem.Parameters.Length == duplicateCandidate.Parameters.Length
+						&& newItem.HasTransactionParameter == duplicateCandidate.HasTransactionParameter)
 					{
 						throw new SibScriptingException("One or more methods have the same signature.");
 					}
@@ -170,8 +172,8 @@ namespace IxviTec.Server.Scripting
 				return ((command.Parameters.Count + 1) == item.Parameters.Length && item.HasTransactionParameter);
 			}
 			
-			// Compare number of parameters only.
-			return (command.Parameters.Count == item.Parameters.Length);
+			// Compare number of parameters of a method without transaction parameter.
+			return (command.Parameters.Count == item.Parameters.Length && !item.HasTransactionParameter);
 		}
 
 		private object InvokeMethod(ScriptingCommand command, MethodItem item, ITransaction transaction)
