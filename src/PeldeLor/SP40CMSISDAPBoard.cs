@@ -2058,8 +2058,7 @@ namespace PeldeLor
             //Prepare for readout
             HexFileInterpreter uploadedCodeFlash = new HexFileInterpreter(CustStartMTPAdresses, CustSectorSizes, 0x69);
 
-            //Use "pure" SIB for readout
-            ConnectToSIBBoard(false);
+            ConnectToSP49Board(false);
             if (worker != null) worker.ReportProgress(5, "Setting device to programming-mode");
             ProgrammingMode();
 

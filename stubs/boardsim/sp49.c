@@ -19,7 +19,9 @@
  * from 0x1400 up; the ID/config sector below stays readable. The code lock word 69 69 at 0x53FE
  * makes 0x1800..0x53FF read 0xFF from the next mode entry on (erasing clears it).
  * Settings: id (4 hex bytes), product (2 hex bytes), silicon (word at 0x40, default A11), locked,
- * raw_a, raw_p, raw_t, raw_v (defaults 300, 250, 25, 3000), diag_rc, diag_caps (default 0). */
+ * raw_a, raw_p, raw_t, raw_v (defaults 300, 250, 25, 3000), diag_rc, diag_caps (default 0),
+ * boot, user_config (hex bytes at 0x0800 / 0x1400, default erased), bad_crc (opcodes, hex bytes,
+ * whose replies carry a wrong CRC). */
 #include "boardsim.h"
 #include <stdlib.h>
 #include <string.h>
@@ -32,12 +34,12 @@ enum { RESET, RUN, SHIP, PROG, TEST };
 static const uint8_t len[17] = {37, 5, 3, 4, 0, 0, 7, 5, 7, 3, 3, 0, 3, 0, 4, 0, 3};
 
 typedef struct {
-  uint8_t f[FLASH], rep[40];
-  int nrep, mode, isolated, locked, code_lock;
+  uint8_t f[FLASH], rep[40], bad_crc[8];
+  int nrep, mode, isolated, locked, code_lock, nbad_crc, bad_reply;
 } sp49_t;
 
 static void reply(sp49_t *c, const uint8_t *d, int n) {
-  uint16_t crc = crc16_ccitt(0xFFFF, d, n);
+  uint16_t crc = crc16_ccitt(0xFFFF, d, n) ^ (c->bad_reply ? 0xFFFF : 0);
   memcpy(c->rep, d, n);
   c->rep[n] = crc >> 8;
   c->rep[n + 1] = crc & 0xFF;
@@ -67,6 +69,7 @@ static void sp49_write(sensor_t *s, const uint8_t *d, int n) {
   }
   if (n == 2 && d[0] == 0x98 && d[1] == 0x76) { c->mode = erased(c, 0x3C00, 32) ? SHIP : RUN; return; }
   if (c->mode < PROG) return;
+  c->bad_reply = memchr(c->bad_crc, d[0], c->nbad_crc) != NULL;
   if (crc16_ccitt(0xFFFF, d, n)) { reply3(c, 2, 0); return; }
   if (d[0] < 0xA1 || d[0] > 0xB1 || n != len[d[0] - 0xA1]) { reply(c, (uint8_t[]){4}, 1); return; }
   switch (d[0]) {
@@ -146,6 +149,9 @@ sensor_t *sp49_create(const section_t *cfg) {
   c->f[0x3C1] = pc[0];
   c->f[0x3C0] = pc[1];
   c->f[0x3C5] = 0x0F;
+  cfg_hex(cfg, "boot", c->f + 0x800, 0xC00);
+  cfg_hex(cfg, "user_config", c->f + USER, 0x400);
+  c->nbad_crc = cfg_hex(cfg, "bad_crc", c->bad_crc, sizeof c->bad_crc);
   c->locked = cfg_int(cfg, "locked", 0);
   c->mode = erased(c, 0x3C00, 32) ? SHIP : RUN;
   return s;

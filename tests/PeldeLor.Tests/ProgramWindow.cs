@@ -174,7 +174,8 @@ namespace PeldeLor.Tests
                 FieldInfo field = typeof(MainGUI).GetField(nameOrText, BindingFlags.NonPublic | BindingFlags.Instance);
                 Button button = field != null ? (Button)field.GetValue(Gui)
                     : Control<FlowLayoutPanel>("FeaturePanel").Controls.OfType<Button>().First(b => b.Text == nameOrText);
-                button.PerformClick();
+                // As a click; PerformClick would skip a button on a page that is not shown.
+                typeof(Button).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(button, new object[] { EventArgs.Empty });
             });
             WaitIdle();
         }

@@ -48,12 +48,12 @@ namespace PeldeLor.Core
 
         /// <param name="SectorStart">First address of each sector.</param>
         /// <param name="SectorLastOffset">Last address of each sector minus its start (inclusive).</param>
-        /// <param name="Fill">Value returned for addresses without data.</param>
+        /// <param name="Fill">Value returned for addresses without data (its low byte: SP49 passes 0x6969).</param>
         public HexFileInterpreter(int[] SectorStart, int[] SectorLastOffset, int Fill)
         {
             _SectorStart = SectorStart;
             _SectorLast = SectorStart.Select((s, i) => s + SectorLastOffset[i]).ToArray();
-            _Fill = Fill;
+            _Fill = Fill & 0xFF;
             SectorsWritten = new bool[SectorStart.Length];
             _SectorMinAdressForCRC = (int[])SectorStart.Clone();
             _SectorMaxAdressInclCRC = new int[SectorStart.Length];

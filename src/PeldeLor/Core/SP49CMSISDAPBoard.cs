@@ -1184,7 +1184,7 @@ namespace PeldeLor.Core
 
         /// <summary>
         /// The region read here is from sector endb up to sector endc, taken from the header. The
-        /// result is built against the code-region layout, not against that range.
+        /// result holds the default range, 0x1000_0800..0x1000_13FF.
         /// </summary>
         public override HexFileInterpreter ReadoutBootFlash(BackgroundWorker worker)
         {
@@ -1197,8 +1197,8 @@ namespace PeldeLor.Core
             {
                 if (_SelectedSiliconVersion == "A11" || _SelectedSiliconVersion == "A12" || _SelectedSiliconVersion == "B11" || _SelectedSiliconVersion == "B12")
                 {
-                    manualaddresses = new int[] { 0x1000_3C00 };
-                    manuallengths = new int[] { 0x4C00 };
+                    manualaddresses = new int[] { 0x1000_0800 };
+                    manuallengths = new int[] { 0xC00 };
                 }
                 else
                     throw new Exception("Invalid Code startaddress or silicon version selected!");
@@ -1818,8 +1818,8 @@ namespace PeldeLor.Core
             {
                 if (_SelectedSiliconVersion == "A11" || _SelectedSiliconVersion == "A12" || _SelectedSiliconVersion == "B11" || _SelectedSiliconVersion == "B12")
                 {
-                    manualaddresses = new int[] { 0x1000_3C00 };
-                    manuallengths = new int[] { 0x4C00 };
+                    manualaddresses = new int[] { 0x1000_1400 };
+                    manuallengths = new int[] { 0x400 };
                 }
                 else
                     throw new Exception("Invalid Code startaddress or silicon version selected!");
