@@ -1939,9 +1939,7 @@ namespace PeldeLor
 
         public override void SetNormalMode()
         {
-            // Connects through the SP49 board before the mode switch, unlike the read functions,
-            // which use the SP4x connection.
-            ConnectToSP49Board(false);
+            ConnectToSP4xProgBoard(false);
 
             NormalMode();
 

@@ -14,7 +14,8 @@
  * The UCS lock (0xA3, or key locked = 1) locks the chip from the next mode entry on: code,
  * extended and UCS sectors read as 0xFF, erase and write-line are refused (status bit 0x02).
  * Settings keys: id (4 hex bytes), product (2 hex bytes), raw_a, raw_p, raw_t, raw_v,
- * locked, silicon (word at 0xB060, e.g. C13), code_address (word at 0xB086), chip (text at 0xB3E0). */
+ * locked, silicon (word at 0xB060, e.g. C13), code_address (word at 0xB086), chip (text at 0xB3E0),
+ * bad_crc (programming-mode opcodes, hex bytes, whose replies carry a wrong CRC). */
 #include "boardsim.h"
 #include <stdlib.h>
 #include <string.h>
@@ -33,8 +34,8 @@ typedef struct {
   int mode, status, flash_off, ucs_lock, locked, code_lock, ext_lock, tm_meas;
   uint8_t id[4], product[2];
   int raw[4];
-  uint8_t reply[64];
-  int nreply, crc_reply;
+  uint8_t reply[64], bad_crc[8];
+  int nreply, crc_reply, nbad_crc, bad_reply;
 } sp40_t;
 
 static int in(int a, int lo, int hi) { return a >= lo && a <= hi; }
@@ -47,7 +48,7 @@ static int erased(sp40_t *st, int a, int n) {
 
 static void enter(sp40_t *st, int mode) {
   st->mode = mode;
-  st->status = st->flash_off = st->nreply = 0;
+  st->status = st->flash_off = st->nreply = st->bad_reply = 0;
   st->locked = st->ucs_lock;
   st->code_lock = st->flash[0xEFFF] == LOCKBYTE;
   st->ext_lock = st->flash[0xBFFF] == LOCKBYTE;
@@ -80,6 +81,7 @@ static void pm_command(sp40_t *st, const uint8_t *d, int n) {
   int a, len, k;
   st->crc_reply = 1;
   st->nreply = 0;
+  st->bad_reply = n > 0 && memchr(st->bad_crc, d[0], st->nbad_crc);
   if (n < 3 || crc16_ccitt(0xFFFF, d, n - 2) != (d[n - 2] << 8 | d[n - 1])) {
     st->status |= ST_CRC;
     r[0] = (uint8_t)st->status;
@@ -218,7 +220,7 @@ static int sp40_read(sensor_t *s, uint8_t *d, int n) {
   int k = st->crc_reply && n >= 2 ? n - 2 : n;
   if (st->mode == NM || n <= 0) return 0;
   for (int i = 0; i < k; i++) d[i] = i < st->nreply ? st->reply[i] : 0;
-  if (k < n) word(d + k, crc16_ccitt(0xFFFF, d, k));
+  if (k < n) word(d + k, crc16_ccitt(0xFFFF, d, k) ^ (st->bad_reply ? 0xFFFF : 0));
   return n;
 }
 
@@ -255,6 +257,7 @@ sensor_t *sp40_create(const section_t *cfg) {
   st->raw[RAW_T] = (int)cfg_int(cfg, "raw_t", 25);
   st->raw[RAW_V] = (int)cfg_int(cfg, "raw_v", 3000);
   st->ucs_lock = cfg_int(cfg, "locked", 0) != 0;
+  st->nbad_crc = cfg_hex(cfg, "bad_crc", st->bad_crc, sizeof st->bad_crc);
   enter(st, NM);
   return s;
 }

@@ -60,15 +60,15 @@ namespace PeldeLor.Core
         }
 
         /// <summary>
-        /// Close already ends the receive thread, so the second call only repeats the flag reset
-        /// and signalling.
+        /// Closes only this instance's port: the virtual Close of ProgrammerMainboard would also
+        /// drop the SP4x board connection that every instance shares.
         /// </summary>
         ~CUWLink()
         {
             //close all opened ports
-            if (UwlinkPortBHandle != null)
+            if (UwlinkPortBHandle != null && UwlinkPortBHandle.IsOpen)
             {
-                Close();
+                UwlinkPortBHandle.Close();
             }
 
             //close rx-thread if present
