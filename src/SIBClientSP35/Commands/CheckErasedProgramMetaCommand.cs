@@ -25,7 +25,7 @@ namespace SIBClientSP35.Commands
 			if ((CrcUtil.CalculateCrc(checkErasedResponse, 3) & 0xffff) != 0) {
 				throw new ApplicationException("CRC sent by target in function CheckErased is incorrect.");
 			}
-			internalReturnValue = checkErasedResponse[0];
+			internalReturnValue = (int)checkErasedResponse[0];
 		}
 
 		protected override void PrepareCommand()
