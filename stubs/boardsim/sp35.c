@@ -11,15 +11,17 @@
  *   raw (temperature / supply voltage). A bad CRC or length only sets the status bits.
  *  Test: 00 memory test -> 0; 03 ROM test -> crc16; 06/09 sel write/check diagonal, 0C/0F inv
  *   write/check checkerboard -> 0 match; 12 flash to FF, 15 -> 0 if all FF; 18 mask -> not-erased
- *   mask; 1B run flash code; 1E a16 [R0-R7 DPTR] -> R0-R7 DPH DPL; 21 SFRs from XDATA 80-FF;
- *   24/27 IDATA, 2A/2D SFR, 42/45 XDATA write/read (addr [data]); 30 mask erase -> not-erased
- *   mask; 33 a16 line[32]; 36 a16 -> line[32]; a16 alone -> line[32] (reduced form); a16 line[32]
- *   crc16 (program form); 39/C3 -> manu rev, 51/C6 -> CST rev; 3C dir out [dir3 out3] Vout;
- *   3F -> Vin P1 P3; 48/4B [loc] temperature / voltage -> status; 42/45 gain[1|2] offset [rate
- *   loc] pressure / acceleration -> status; 4E target16 adcm adcc1 -> offset value16; C0 ->
- *   CrcError crc16; C9 erase code and config (shipping state) -> not-erased mask.
+ *   mask; 1B run flash code from 0x4000 (as debug 15); 1E a16 [R0-R7 DPTR] -> R0-R7 DPH DPL;
+ *   21 SFRs from XDATA 80-FF; 24/27 IDATA, 2A/2D SFR, 42/45 XDATA write/read (addr [data]);
+ *   30 mask erase -> not-erased mask; 33 a16 line[32]; 36 a16 -> line[32]; a16 alone -> line[32]
+ *   (reduced form); a16 line[32] crc16 (program form); 39/C3 -> manu rev, 51/C6 -> CST rev;
+ *   3C dir out [dir3 out3] Vout; 3F -> Vin P1 P3; 48/4B [loc] temperature / voltage -> status;
+ *   42/45 gain[1|2] offset [rate loc] pressure / acceleration -> status; 4E target16 adcm adcc1
+ *   -> offset value16; C0 -> CrcError crc16; C9 erase code and config (shipping state) ->
+ *   not-erased mask.
  *  Debug: 00/03 SFR, 06/09 IDATA, 1B/1E XDATA write/read; 0C a16 set PC, 0F -> PC16; 12 step;
- *   15 run; 18 a16 run until PC = a16; 1B, 1E a16.., 21, 3C, 3F, 42, 45, 48, 4B as in Test.
+ *   15 run until the PC stops moving (a jump to itself such as SJMP $); 18 a16 run until
+ *   PC = a16; 1B, 1E a16.., 21, 3C, 3F, 42, 45, 48, 4B as in Test.
  * Flash: 64 KB, erased value 0xD1 (PeldeLor's SP37 "blank-check" byte, as in sp37.c); sector bit 0
  * = code 0x4000-0x577F, bit 1 = user config 0x5780-0x57FF, bit 2 = product information page
  * 0x5800-0x5FFF (Test mode only), holding at 0x5840 the manufacturing and CST revisions (2 bytes
@@ -202,6 +204,11 @@ static void step(chip_t *c) {
   c->pc = next;                      /* conditional jumps fall through; data is not modelled */
 }
 
+/* Run: step until the PC stops moving (a jump to itself, e.g. SJMP $) */
+static void run(chip_t *c) {
+  for (long i = 0, pc = -1; i < 0x100000 && pc != c->pc; i++) pc = c->pc, step(c);
+}
+
 /* ExecuteFunctionFromRom: loads R0-R7 (active bank) and DPTR when given, calls the function
  * (no ROM code is modelled: it returns at once) and answers R0-R7, DPH, DPL from state */
 static void exec_rom(chip_t *c, const uint8_t *d, int n) {
@@ -222,7 +229,7 @@ static void exec_rom(chip_t *c, const uint8_t *d, int n) {
 static int common(chip_t *c, const uint8_t *d, int n) {
   uint8_t r[2];
   if (d[0] == 0x1E && (n == 3 || n == 13)) exec_rom(c, d, n);
-  else if (d[0] == 0x1B && n == 1) c->pc = CODE;                           /* run code from flash */
+  else if (d[0] == 0x1B && n == 1) c->pc = CODE, run(c);                   /* run code from flash */
   else if (d[0] == 0x21 && n == 1) memcpy(c->sfr + 0x80, c->xdata + 0x80, 0x80); /* mapped SFR image */
   else if (d[0] == 0x48 && n <= 2) measure_direct(c, 1, 0, 0, n == 2 ? d[1] : -1);
   else if (d[0] == 0x4B && n <= 2) measure_direct(c, 0, 0, 0, n == 2 ? d[1] : -1);
@@ -325,7 +332,7 @@ static void debug(chip_t *c, const uint8_t *d, int n) {
   case 0x0C03: c->pc = d[1] << 8 | d[2]; break;
   case 0x0F01: r[0] = c->pc >> 8; r[1] = c->pc & 0xFF; reply(c, r, 2, 0); break;
   case 0x1201: step(c); break;
-  case 0x1501: break;                                     /* run: the PC moves only by steps */
+  case 0x1501: run(c); break;
   case 0x1803:
     for (long i = 0; i < 0x100000 && c->pc != (d[1] << 8 | d[2]); i++) step(c);
     break;

@@ -31,7 +31,7 @@ namespace SIBClientSP35.Commands
                 // Index 2 exists only when the read was added in PrepareCommand. Both methods must
                 // test the same flag.
                 byte[] eraseSectorsResponse = (byte[])SubCommands[2].ReturnValue;
-                internalReturnValue = eraseSectorsResponse[0];
+                internalReturnValue = (int)eraseSectorsResponse[0];
             }
             else
             {
