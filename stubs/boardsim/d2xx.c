@@ -1,7 +1,9 @@
 /* Stand-in for the FTDI D2XX driver library (ftd2xx.dll / libftd2xx.so): the subset of its C API
  * that the project calls (FTD2XXNative, the FTD2XX_NET stand-in). Every FT2232 board of the
  * settings (kind = uwlink | sib) shows as two nodes, interface A and B; bytes written to a port go
- * to the board's code (uwlink.c, sib.c), which answers through ft_reply() into a per-port queue. */
+ * to the board's code (uwlink.c, sib.c), which answers through ft_reply() into a per-port queue.
+ * Each FT_OpenEx gives a new handle; like the driver's, it stays invalid once its port is closed or
+ * the boards are reloaded, even when the port is opened again. */
 #include "ft2232.h"
 #include <pthread.h>
 #include <stdio.h>
@@ -41,6 +43,7 @@ typedef struct {
   uint32_t rd_timeout;
   uint8_t *q;
   int qn, qcap;
+  void *handle;  /* of the current open: a never freed cell holding this port's address */
 } port_t;
 
 #define MAX_FT 16
@@ -85,10 +88,11 @@ static void init(void) {
 }
 
 static port_t *port_of(void *h) {
-  port_t *p = h;
+  port_t *p;
   init();
-  if (p < &ports[0][0] || p >= &ports[nft][0] || !p->open) return NULL;
-  return p;
+  if (!h) return NULL;
+  p = *(port_t **)h;
+  return p->open && p->handle == h ? p : NULL;
 }
 
 /* Node i of the list is port i % 2 of FT2232 board i / 2. */
@@ -137,7 +141,7 @@ EXPORT uint32_t FT_GetDeviceInfoList(FT_DEVICE_LIST_INFO_NODE *list, uint32_t *n
     e->LocId = locid(i);
     node_serial(i, e->SerialNumber);
     node_desc(i, e->Description);
-    e->ftHandle = p->open ? p : NULL;
+    e->ftHandle = p->open ? p->handle : NULL;
   }
   *n = 2 * nft;
   pthread_mutex_unlock(&boardsim_lock);
@@ -165,7 +169,8 @@ EXPORT uint32_t FT_OpenEx(void *arg, uint32_t flags, void **handle) {
     p->rd_timeout = READ_TIMEOUT_DEFAULT;
     ft[i / 2].bitmode[i % 2] = 0;
     qclear(p);
-    *handle = p;
+    *(port_t **)(p->handle = malloc(sizeof p)) = p;
+    *handle = p->handle;
     st = FT_OK;
     break;
   }

@@ -6,10 +6,12 @@
  * LSB-first combinations), 0x80-0x83 pins, 0x84/0x85 loopback, 0x86 divisor, 0x87 send immediate;
  * anything else answers 0xFA <opcode> like the chip. No timing.
  * FPGA: JPROGRAM clears DONE; a CFG_IN scan after JSTART that carries the sync word AA995566 sets
- * it at Update-DR. PROM: ISC_ERASE clears it, ISC_DATA_SHIFT (0xED) scans latch a 4096-bit page,
- * ISC_PROGRAM stores it, CONFIG (0xEE) reloads the FPGA, which ends configured if a stored page
- * held the sync word. Settings: fpga_configured (default 1: DONE set, PROM holding an image).
- * Called under d2xx.c's board lock. */
+ * it at Update-DR, unless a write of the IDCODE register after the sync word (packet 30018001, then
+ * the IDCODE: an image for another device) does not name this FPGA. PROM: ISC_ERASE clears it,
+ * ISC_DATA_SHIFT (0xED) scans latch a 4096-bit page, ISC_PROGRAM stores it, CONFIG (0xEE) reloads
+ * the FPGA, which ends configured if the stored pages hold such an image.
+ * Settings: fpga_configured (default 1: DONE set, PROM holding an image); a reload of the boards
+ * (boardsim_reload) starts the chain anew from them. Called under d2xx.c's board lock. */
 #include "jtag.h"
 #include <stdlib.h>
 #include <string.h>
@@ -33,14 +35,17 @@ typedef struct {
   uint8_t dr[PAGE];
 } tapdev_t;
 
+typedef struct { uint32_t win; int sync, bits, id_next, id_err; } cfgscan_t; /* FPGA config logic */
+
 typedef struct jtag {
   ft2232_t *b;
   struct jtag *next;
+  int gen;                   /* cfg_generation() of the boards this state belongs to */
   tapdev_t dev[2];
   int state, tms, loopback;
   uint16_t value, dir;
-  int done, jstart, cfg_sync, prom_image;
-  uint32_t fwin, pwin;       /* last 32 bits seen by the FPGA config logic / stored in the PROM */
+  int done, jstart, prom_image;
+  cfgscan_t fcfg, pcfg;      /* the image in the current CFG_IN scan / stored in the PROM */
   uint8_t page[PAGE];
   uint8_t *pend, *out;
   int npend, nout, cout;
@@ -50,12 +55,14 @@ static jtag_t *all;
 
 static jtag_t *get(ft2232_t *b) {
   jtag_t *j;
-  for (j = all; j; j = j->next)
-    if (j->b == b) return j;
-  j = calloc(1, sizeof *j);
-  j->b = b;
-  j->next = all;
-  all = j;
+  for (j = all; j && j->b != b; j = j->next) {}
+  if (!j) {
+    j = calloc(1, sizeof *j);
+    j->b = b, j->next = all, j->gen = -1;
+    all = j;
+  }
+  if (j->gen == cfg_generation()) return j;
+  *j = (jtag_t){ .b = b, .next = j->next, .gen = cfg_generation(), .pend = j->pend, .out = j->out, .cout = j->cout };
   j->dev[PROM] = (tapdev_t){ .idcode = 0x05046093, .ir_reset = IR_PROM_IDCODE, .irlen = 8, .drlen = 1 };
   j->dev[FPGA] = (tapdev_t){ .idcode = 0x01428093, .ir_reset = IR_FPGA_IDCODE, .irlen = 6, .drlen = 1 };
   j->dev[PROM].ir = IR_PROM_IDCODE;
@@ -71,6 +78,20 @@ static void emit(jtag_t *j, uint8_t v) {
   j->out[j->nout++] = v;
 }
 
+/* One image bit: the sync word, then 32-bit packet words; an IDCODE register write must carry ours. */
+static void cfg_bit(cfgscan_t *c, int bit, uint32_t idcode) {
+  c->win = c->win << 1 | bit;
+  if (!c->sync) {
+    c->sync = c->win == SYNC;
+    return;
+  }
+  if (++c->bits % 32) return;
+  if (c->id_next && ((c->win ^ idcode) & 0x0FFFFFFF)) c->id_err = 1;
+  c->id_next = c->win == 0x30018001;
+}
+
+static int cfg_ok(const cfgscan_t *c) { return c->sync && !c->id_err; }
+
 static void capture_dr(tapdev_t *d, int k) {
   d->drlen = d->ir == d->ir_reset ? 32 : k == PROM && d->ir == ISC_DATA_SHIFT ? PAGE
            : k == PROM && d->ir == ISC_ADDRESS_SHIFT ? 16 : 1;
@@ -82,10 +103,11 @@ static void update_ir(jtag_t *j) {
   uint32_t f = j->dev[FPGA].ir, p = j->dev[PROM].ir;
   if (f == JPROGRAM) j->done = j->jstart = 0;
   if (f == JSTART) j->jstart = 1;
-  if (p == ISC_ERASE) j->prom_image = 0, j->pwin = 0;
-  if (p == ISC_PROGRAM)
-    for (int i = 0; i < PAGE; i++)
-      if ((j->pwin = j->pwin << 1 | j->page[i]) == SYNC) j->prom_image = 1;
+  if (p == ISC_ERASE) j->prom_image = 0, j->pcfg = (cfgscan_t){ 0 };
+  if (p == ISC_PROGRAM) {
+    for (int i = 0; i < PAGE; i++) cfg_bit(&j->pcfg, j->page[i], j->dev[FPGA].idcode);
+    j->prom_image = cfg_ok(&j->pcfg);
+  }
   if (p == CONFIG) j->done = j->prom_image, j->jstart = 0;
 }
 
@@ -93,7 +115,7 @@ static void update_dr(jtag_t *j) {
   tapdev_t *p = &j->dev[PROM];
   if (p->ir == ISC_DATA_SHIFT && p->drlen == PAGE)
     for (int i = 0; i < PAGE; i++) j->page[i] = p->dr[(p->drpos + i) % PAGE];
-  if (j->dev[FPGA].ir == CFG_IN && j->jstart && j->cfg_sync) j->done = 1;
+  if (j->dev[FPGA].ir == CFG_IN && j->jstart && cfg_ok(&j->fcfg)) j->done = 1;
 }
 
 /* One TCK: returns TDO as sampled in the current state, then moves the TAP by TMS. */
@@ -104,13 +126,13 @@ static int clock_tck(jtag_t *j, int tms, int tdi) {
     int o = 0;
     if (s == CAPIR) d->ir_shift = 1;
     if (s == CAPDR) capture_dr(d, k);
-    if (s == CAPDR && k == FPGA) j->fwin = j->cfg_sync = 0;
+    if (s == CAPDR && k == FPGA) j->fcfg = (cfgscan_t){ 0 };
     if (s == SHIR) {
       o = d->ir_shift & 1;
       d->ir_shift = d->ir_shift >> 1 | (uint32_t)in << (d->irlen - 1);
     }
     if (s == SHDR) {
-      if (k == FPGA && d->ir == CFG_IN && (j->fwin = j->fwin << 1 | in) == SYNC) j->cfg_sync = 1;
+      if (k == FPGA && d->ir == CFG_IN) cfg_bit(&j->fcfg, in, d->idcode);
       o = d->dr[d->drpos];
       d->dr[d->drpos] = in;
       d->drpos = (d->drpos + 1) % d->drlen;

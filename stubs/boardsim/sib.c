@@ -3,13 +3,19 @@
  * src/IxviTec/Server/Communication: requests as RequestFrameEncoder writes them, replies and event
  * frames (frame number < 1024) as ResponseFrameDecoder reads them, DLE doubled, CRC-16/CCITT 0xFFFF.
  * Codes sent through DeviceBase (all but the "standard" ones) carry a leading MasterBoardPort byte.
- * State (GPIO, VADJ DACs on I2C bus 0 at 0x2D/0x2C, EEPROMs with TLV content, UART/SPI/LF/I2C
- * settings, PP2 counter, breakpoints) lives in memory. Settings of a "kind = sib" section:
+ * A frame with an unknown command code gets an error frame (code 0xFFFF, its frame number, data
+ * ErrorCode.UnknownCommand and the code) instead of a reply. Starting firmware (StartProgram, or a
+ * StartEepromProgram of a stored image, which then runs with that image's version) restarts the µC
+ * system time. State (GPIO, VADJ DACs on I2C bus 0 at 0x2D/0x2C, EEPROMs with TLV content,
+ * UART/SPI/LF/I2C settings, PP2 counter, breakpoints) lives in memory. Settings of a "kind = sib"
+ * section:
  *   sib_board_id (SIB2M001), sib_subboard_id (SP350001), sib_subboard_type (SP3x),
  *   sib_subboard_port (1 = Master, 2 = Aux), sib_subboard_plugged (1),
  *   sib_fw_version, sib_fpga_version, sib_base_fw_version, sib_bootloader_version (0x0100),
  *   sib_fw_products (SP3x, comma separated), sib_vadj1_mv, sib_vadj2_mv (3300),
- *   sib_eeprom, sib_subboard_eeprom (hex bytes at EEPROM address 0, instead of the default TLV).
+ *   sib_eeprom, sib_subboard_eeprom (hex bytes at EEPROM address 0, instead of the default TLV),
+ *   sib_no_reply, sib_esc (command codes as hex bytes, none by default: frames left unanswered /
+ *   answered Esc the first time their frame number comes, so the resent frame gets the reply).
  * Tests: boardsim_sib_event(serial, code, data, n) sends an event frame (sub-board plug 0xFFFE /
  * unplug 0xFFFD, push button up 0xFFFC / down 0xFFFB, GPIO 0xFFFA, VADJ 0xFFF8/0xFFF7, UART 0xF014
  * ...) and applies what it means to the board's state. */
@@ -27,6 +33,7 @@
 #define EOT 0x04
 #define ACK 0x06
 #define NAK 0x15
+#define ESC 0x1B
 #define EE_SIZE 0x10000
 #define MAXDATA 65534
 #define NPORT 9 /* GpioPort A..F, Led, Switch, Vadj */
@@ -48,12 +55,18 @@ typedef struct {
   uint8_t dac[2][2];                     /* [0x2D, 0x2C][register 0x00, 0x80] */
   int i2c_bus, i2c_baud, slave_addr, slave_n, spi_en, spi_slave, spi_n, uart_div, uart_en, mux;
   uint8_t slave_data[MAXDATA], spi_data[MAXDATA], spi_cfg[7], lf_cfg[10];
-  int watch[26], nwatch;
+  int watch[26], nwatch, esc_fno;
   long long t0_us, slept_us; /* start time, time slept by Sleep frames */
 } sib_t;
 
 static ft2232_t *boards[MAX_SIB];
 static int nboards;
+
+static long long now_us(void) {
+  struct timespec ts;
+  clock_gettime(CLOCK_MONOTONIC, &ts);
+  return ts.tv_sec * 1000000LL + ts.tv_nsec / 1000;
+}
 
 static uint32_t be32(const uint8_t *d) { return (uint32_t)d[0] << 24 | d[1] << 16 | d[2] << 8 | d[3]; }
 
@@ -214,7 +227,7 @@ static void start_eeprom_fw(sib_t *s, int addr) {
     if (e[o] != 0x18) continue;
     for (int i = o + 2; i + 2 <= o + 2 + e[o + 1]; i += 2 + e[i + 1])
       if (e[i + 1] == 2 && (e[i] == 1 || e[i] == 3)) *(e[i] == 1 ? &ver : &start) = e[i + 2] << 8 | e[i + 3];
-    if (start == addr && ver >= 0) s->fw = ver;
+    if (start == addr && ver >= 0) s->fw = ver, s->t0_us = now_us(), s->slept_us = 0;
   }
 }
 
@@ -289,7 +302,8 @@ static int command(ft2232_t *b, int code, const uint8_t *d, int n, int *rn) {
     }
     return ACK;
   case 0x08: if (ee_of(s, d) != 1) return NAK; r[0] = s->sub_port; *rn = 1; return ACK;
-  case 0x0A: case 0x0C: return ACK;                                          /* Transaction, StartProgram */
+  case 0x0A: return ACK;                                                    /* Transaction */
+  case 0x0C: s->t0_us = now_us(), s->slept_us = 0; return ACK;            /* StartProgram: firmware starts */
   case 0x0B: s->slept_us += be32(d); return ACK;                          /* Sleep, µs */
   case 0x0D: start_eeprom_fw(s, (int)be32(d)); return ACK;                  /* StartEepromProgram */
   case 0x20:                                                                /* EepromWrite */
@@ -338,13 +352,10 @@ static int command(ft2232_t *b, int code, const uint8_t *d, int n, int *rn) {
     if ((p = gport(s, d[0])) < 0) return NAK;
     s->mask[p] = d[1] << 8 | d[2];
     return ACK;
-  case 66: {              /* µC time in 100 µs units (the command makes TimeSpan(value * 1000 ticks)) */
-    struct timespec ts;
-    clock_gettime(CLOCK_MONOTONIC, &ts);
-    a = (int)((ts.tv_sec * 1000000LL + ts.tv_nsec / 1000 - s->t0_us + s->slept_us) / 100);
+  case 66:                /* µC time in 100 µs units (the command makes TimeSpan(value * 1000 ticks)) */
+    a = (int)((now_us() - s->t0_us + s->slept_us) / 100);
     r[0] = a >> 8, r[1] = a, *rn = 2;
     return ACK;
-  }
   case 0x60: case 0x6C:                                                     /* I2C write: DUT or slave */
     if (code == 0x60 && n < 1) return NAK;
     a = code == 0x6C ? 0x6C : d[0];
@@ -415,7 +426,13 @@ static int command(ft2232_t *b, int code, const uint8_t *d, int n, int *rn) {
   case 0xD8: memcpy(s->lf_cfg, d, 10); return ACK;
   case 0xD9: return ACK;
   }
-  return NAK;
+  return -1; /* unknown code */
+}
+
+static int listed(ft2232_t *b, const char *key, int code) {
+  uint8_t c[64];
+  int n = cfg_hex(b->cfg, key, c, sizeof c);
+  return code < 256 && memchr(c, code, n);
 }
 
 static void frame(ft2232_t *b, const uint8_t *f, int n) {
@@ -423,9 +440,18 @@ static void frame(ft2232_t *b, const uint8_t *f, int n) {
   int fno, code, len, rn = 0, st = NAK;
   if (n < 8) return;
   fno = f[0] << 8 | f[1], code = f[2] << 8 | f[3], len = f[4] << 8 | f[5];
+  if (listed(b, "sib_no_reply", code)) return;
+  if (listed(b, "sib_esc", code) && s->esc_fno != fno) {
+    s->esc_fno = fno;
+    send_frame(b, fno, code, ESC, NULL, 0);
+    return;
+  }
   if (n == 8 + len && crc16_ccitt(0xFFFF, f, 6 + len) == (f[6 + len] << 8 | f[7 + len]))
     st = command(b, code, f + 6, len, &rn);
-  send_frame(b, fno, code, st, s->r, rn);
+  if (st < 0) /* an error frame (ErrorCode.UnknownCommand, then the code) instead of a reply */
+    send_frame(b, fno, 0xFFFF, NAK, (uint8_t[]){ 0, code >> 8, code }, 3);
+  else
+    send_frame(b, fno, code, st, s->r, rn);
   if (st == ACK && code == 0xB3) /* step until the PC reaches a breakpoint or stops moving */
     for (int i = 0, pc = -1; i < 0x10000 && s->nwatch && s->sp35 && pc != sp35_pc(b->sensor); i++) {
       pc = sp35_pc(b->sensor);
@@ -439,7 +465,6 @@ static void frame(ft2232_t *b, const uint8_t *f, int n) {
 
 void sib_init(ft2232_t *b) {
   sib_t *s = calloc(1, sizeof *s);
-  struct timespec ts;
   int n;
   b->state = s;
   s->rx = malloc(MAXDATA + 16);
@@ -464,9 +489,9 @@ void sib_init(ft2232_t *b) {
   for (n = 0; n < 4; n++) s->lvl[n] = -1;
   s->i2c_bus = 1;
   s->uart_en = 1;
-  clock_gettime(CLOCK_MONOTONIC, &ts);
-  s->t0_us = ts.tv_sec * 1000000LL + ts.tv_nsec / 1000;
-  if (nboards < MAX_SIB) boards[nboards++] = b;
+  s->t0_us = now_us();
+  for (n = 0; n < nboards && boards[n] != b; n++) {} /* d2xx.c reuses its boards at a reload */
+  if (n == nboards && nboards < MAX_SIB) boards[nboards++] = b;
 }
 
 void sib_write(ft2232_t *b, int port, const uint8_t *d, int n) {
@@ -496,10 +521,10 @@ void sib_write(ft2232_t *b, int port, const uint8_t *d, int n) {
 EXPORT int boardsim_sib_event(const char *serial, int code, const uint8_t *data, int n) {
   uint32_t cnt;
   ft2232_t *b = NULL;
-  if (!nboards) FT_CreateDeviceInfoList(&cnt);
+  FT_CreateDeviceInfoList(&cnt); /* the boards as the settings give them now */
   pthread_mutex_lock(&boardsim_lock);
   for (int i = 0; i < nboards; i++)
-    if (!strcmp(cfg_get(boards[i]->cfg, "serial", ""), serial)) b = boards[i];
+    if (!strcmp(boards[i]->kind, "sib") && !strcmp(cfg_get(boards[i]->cfg, "serial", ""), serial)) b = boards[i];
   if (b && n >= 0 && n <= MAXDATA) {
     sib_t *s = b->state;
     int p;

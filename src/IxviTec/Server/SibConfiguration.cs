@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 
 namespace IxviTec.Server
 {
@@ -152,8 +153,8 @@ namespace IxviTec.Server
 		#region static fields
 
 		/// <summary>
-		/// These are the defaults until ConfigureFromAppConfig runs, which changes the timeout to
-		/// 5000 ms and the directories to fixed relative names.
+		/// These are the defaults until ConfigureFromAppConfig runs, which takes the values from
+		/// the application's appSettings.
 		/// </summary>
 		private static int masterBoardTimeout = 2000;
 		private static string pluginDirectory = null;
@@ -166,21 +167,22 @@ namespace IxviTec.Server
 		#endregion
 
 		/// <summary>
-		/// Configures the static configuration variables with the application's fixed settings.
+		/// Configures the static configuration variables from the application's appSettings, each
+		/// under its AppSettings...Key; a missing key gives the value shown here.
 		/// </summary>
 		public static void ConfigureFromAppConfig()
 		{
-			// Fixed values are set here and nothing is read from the application config file.
 			// MasterBoardManager reads AutoOpenMasterBoards only once, in its constructor, so a
 			// later change here does not reach the manager.
-			SibConfiguration.MasterBoardTimeout = 5000;
-			SibConfiguration.PluginDirectory = "Plugin";
-			SibConfiguration.IncludeDirectory = "Include";
-			SibConfiguration.IncludeBaseAssembly = false;
-			SibConfiguration.AutoReloadPlugins = false;
-			SibConfiguration.PluginAppDomainConfigFile = null;
+			System.Collections.Specialized.NameValueCollection settings = ConfigurationManager.AppSettings;
+			SibConfiguration.MasterBoardTimeout = int.Parse(settings[AppSettingsMasterBoardTimeoutKey] ?? "5000");
+			SibConfiguration.PluginDirectory = settings[AppSettingsPluginDirectoryKey] ?? "Plugin";
+			SibConfiguration.IncludeDirectory = settings[AppSettingsIncludeDirectoryKey] ?? "Include";
+			SibConfiguration.IncludeBaseAssembly = bool.Parse(settings[AppSettingsIncludeBaseAssemblyKey] ?? "false");
+			SibConfiguration.AutoReloadPlugins = bool.Parse(settings[AppSettingsAutoReloadPluginsKey] ?? "false");
+			SibConfiguration.PluginAppDomainConfigFile = settings[AppSettingsPluginAppDomainConfigFileKey];
 			// Changes the manager only if this runs before MasterBoardManager is first used.
-			SibConfiguration.AutoOpenMasterBoards = false;
+			SibConfiguration.AutoOpenMasterBoards = bool.Parse(settings[AppSettingsAutoOpenMasterBoardsKey] ?? "false");
 		}
 
 		/// <summary>

@@ -270,10 +270,12 @@ namespace IxviTec.Client.Eeprom {
 
         /// <summary>
         /// Copies one level deep. Scalar fields and strings are copied, and each collection gets
-        /// its own list, but the entries inside are shared. A null template throws
-        /// NullReferenceException.
+        /// its own list, but the entries inside are shared. A read-only view is copied from the
+        /// content it shows. A null template throws NullReferenceException.
         /// </summary>
         public EepromContent(EepromContent template) {
+            if (template is ReadOnlyEepromContent)
+                template = ((ReadOnlyEepromContent)template).eepromContent;
             /* Perform a deep copy */
             this.boardId            = template.boardId;
             this.boardTypeMajor     = template.boardTypeMajor;
@@ -672,7 +674,7 @@ namespace IxviTec.Client.Eeprom {
         /// </summary>
         [Serializable()]
         private class ReadOnlyEepromContent : EepromContent {
-            private EepromContent   eepromContent;
+            internal EepromContent  eepromContent;
 
             private ChangeLogEntryCollection        changeLogWrapper;
             private VoltageSourceEntryCollection    voltageSourcesWrapper;
