@@ -6,7 +6,8 @@
  *   code 01 = board ID not found, 02 = refused request, 03 = no I2C answer.
  * Commands (data -> reply data): 1 GetMainboardID, 2 GetSubboardID (-> ID chars);
  *   3 GetBoardInfo (ID chars -> stored info); 4 GetFWInfo (-> firmware info);
- *   5 WriteEeprom (ID[8] offset16 bytes -> stored info; the info then ends after these bytes);
+ *   5 WriteEeprom (ID[8] offset16 bytes -> stored info; the info then ends after these bytes;
+ *   an EEPROM holds 1024 bytes, a write past that is refused with code 02);
  *   6 I2CWrite (0x6C payload..), 7 I2CRead (0x6D count -> count bytes) to the sensor at 0x36;
  *   8 SetPort (5 bytes): pulses pin "reset" 1/0, then pin("pinmode", byte 0) (the sensor's mode:
  *   0 reduced test/plain reset, 2 programming, 3 normal); 9 EnableSerial, 10 DisableSerial.

@@ -447,7 +447,11 @@ namespace PeldeLor.Core
             if (RxThread != null && RxThread.IsAlive)
             {
                 EndRxThread();
+                RxThread.Join();
             }
+            // An abort request no thread took (a second Close while the old thread was ending) must
+            // not end the new thread.
+            AbortThread.Reset();
 
             //Create and start new thread
             WaitForRxData = true;
