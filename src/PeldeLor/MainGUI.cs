@@ -148,13 +148,14 @@ namespace PeldeLor.Core
         /// <summary>
         /// One button per offered feature. Features without a Request call in Programmer
         /// (WriteBRIRARAConfig, ReadV_TM, ReadT_TM, CheckCodeFlashCRC) get none; no board offers them.
-        /// Results of the previous board are cleared.
+        /// Results and buttons of the previous board are cleared; the buttons are disposed, as
+        /// removing does not release them.
         /// </summary>
         public void OfferAdvancedFeatures(List<AdvancedFeature> features)
         {
             OnGui(delegate
             {
-                FeaturePanel.Controls.Clear();
+                while (FeaturePanel.Controls.Count > 0) FeaturePanel.Controls[0].Dispose();
                 SensorIDTextBox.Text = ProductCodeTextBox.Text = MeasurementTextBox.Text = DiagTextBox.Text = "";
                 if (features == null) return;
                 Programmer Prog = Programmer.GetInstance();

@@ -67,10 +67,12 @@ namespace PeldeLor.Tests
         }
 
         /// <summary>
-        /// Back to the state the program starts in: no board selected, the boards searched again.
+        /// Back to the state the program starts in: the board selection page, no board selected, the
+        /// boards searched again.
         /// </summary>
         public void Restart()
         {
+            SelectTab("BoardSelectionPage");
             typeof(Programmer).GetField("SelectedMainBoard", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Programmer.GetInstance(), null);
             Click("SearchButton");
             TakeMessages();
@@ -178,6 +180,45 @@ namespace PeldeLor.Tests
                 typeof(Button).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(button, new object[] { EventArgs.Empty });
             });
             WaitIdle();
+        }
+
+        /// <summary>
+        /// The value shown for a field of a board-information grid.
+        /// </summary>
+        public string Info(string gridName, string field)
+        {
+            return Get(() => Convert.ToString(Control<DataGridView>(gridName).Rows.Cast<DataGridViewRow>().First(row => (string)row.Cells[0].Value == field).Cells[1].Value));
+        }
+
+        public string Status()
+        {
+            return Get(() => Control<ToolStripStatusLabel>("StatusLabel").Text);
+        }
+
+        public List<string> Items(string comboName)
+        {
+            return Get(() => Control<ComboBox>(comboName).Items.Cast<object>().Select(item => item.ToString()).ToList());
+        }
+
+        /// <summary>
+        /// One Intel-HEX record (type 0 data, 1 end of file, 4 extended linear address) as its line.
+        /// </summary>
+        public static string HexRecord(int address, int type, params byte[] data)
+        {
+            List<byte> record = new List<byte> { (byte)data.Length, (byte)(address >> 8), (byte)address, (byte)type };
+            record.AddRange(data);
+            record.Add((byte)-record.Sum(b => b));
+            return ":" + BitConverter.ToString(record.ToArray()).Replace("-", "");
+        }
+
+        /// <summary>
+        /// A temporary hex file of the records and the end-of-file record.
+        /// </summary>
+        public static string HexFile(params string[] records)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllLines(path, records.Concat(new[] { ":00000001FF" }));
+            return path;
         }
 
         public List<string> FeatureButtons()

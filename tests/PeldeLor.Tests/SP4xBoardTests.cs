@@ -38,31 +38,14 @@ namespace PeldeLor.Tests
             List<string> lines = new List<string>();
             foreach (var block in blocks)
                 for (int i = 0; i < block.Data.Length; i += 16)
-                    lines.Add(Record(block.Adress + i, block.Data.Skip(i).Take(16).ToArray()));
-            lines.Add(":00000001FF");
-            string path = Path.GetTempFileName();
-            File.WriteAllLines(path, lines);
-            return path;
-        }
-
-        static string Record(int adress, byte[] data)
-        {
-            List<byte> rec = new List<byte> { (byte)data.Length, (byte)(adress >> 8), (byte)adress, 0 };
-            rec.AddRange(data);
-            rec.Add((byte)-rec.Sum(b => b));
-            return ":" + string.Concat(rec.Select(b => b.ToString("X2")));
+                    lines.Add(ProgramWindow.HexRecord(block.Adress + i, 0, block.Data.Skip(i).Take(16).ToArray()));
+            return ProgramWindow.HexFile(lines.ToArray());
         }
 
         static void Program(ProgramWindow window, string hexFile)
         {
             try { window.Program(hexFile); }
             finally { File.Delete(hexFile); }
-        }
-
-        static string Info(ProgramWindow window, string grid, string field)
-        {
-            return window.Get(() => window.Control<DataGridView>(grid).Rows.Cast<DataGridViewRow>()
-                .Where(row => (string)row.Cells[0].Value == field).Select(row => (string)row.Cells[1].Value).First());
         }
 
         [Fact]
@@ -72,8 +55,8 @@ namespace PeldeLor.Tests
             window.Restart();
             window.SelectBoard("SP4XPROG01");
 
-            Assert.Equal("SP4XPROG01", Info(window, "MainboardInfoGrid", "BoardSerialNumber"));
-            Assert.Equal("SP40", Info(window, "SubboardInfoGrid", "ID"));
+            Assert.Equal("SP4XPROG01", window.Info("MainboardInfoGrid", "BoardSerialNumber"));
+            Assert.Equal("SP40", window.Info("SubboardInfoGrid", "ID"));
             Assert.Equal("SP40", window.Text("DeviceLabel"));
             Assert.Equal(new[] { "C13" }, window.Get(() => window.Control<ComboBox>("SiliconComboBox").Items.Cast<string>().ToArray()));
             Assert.Equal(new[] { "0xC000" }, window.Get(() => window.Control<ComboBox>("CodeAdressComboBox").Items.Cast<string>().ToArray()));
@@ -139,13 +122,13 @@ namespace PeldeLor.Tests
             window.SelectTab("AdvancedPage");
             window.Click("Read code flash");
             Assert.True(window.Get(() => window.Control<Button>("SaveReadoutButton").Enabled));
-            Assert.Contains(Record(0xC000, Code), window.SaveReadout());
+            Assert.Contains(ProgramWindow.HexRecord(0xC000, 0, Code), window.SaveReadout());
             window.Click("Read user-config sector");
-            Assert.Contains(Record(0xF300, Config), window.SaveReadout());
+            Assert.Contains(ProgramWindow.HexRecord(0xF300, 0, Config), window.SaveReadout());
             window.Click("Read BRIRARA-config sector");
             string[] brirara = window.SaveReadout(); // the silicon version and chip name the board selection read
-            Assert.Contains(Record(0xB060, new byte[] { 0x0C, 0x13 }.Concat(new byte[14]).ToArray()), brirara);
-            Assert.Contains(Record(0xB3E0, Encoding.ASCII.GetBytes("SP40")), brirara);
+            Assert.Contains(ProgramWindow.HexRecord(0xB060, 0, new byte[] { 0x0C, 0x13 }.Concat(new byte[14]).ToArray()), brirara);
+            Assert.Contains(ProgramWindow.HexRecord(0xB3E0, 0, Encoding.ASCII.GetBytes("SP40")), brirara);
             Assert.Empty(window.TakeMessages());
         }
 
@@ -157,7 +140,7 @@ namespace PeldeLor.Tests
             window.SelectTab("AdvancedPage");
             window.Click("Read code flash");
             string[] saved = window.SaveReadout();
-            Assert.Equal(Record(0xC000, Code), saved[0]);
+            Assert.Equal(ProgramWindow.HexRecord(0xC000, 0, Code), saved[0]);
             Assert.Equal(":00000001FF", saved.Last());
             Assert.False(window.Get(() => window.Control<Button>("SaveReadoutButton").Enabled));
         }

@@ -44,23 +44,9 @@ namespace PeldeLor.Tests
             return window;
         }
 
-        static string Info(ProgramWindow window, string grid, string field)
-        {
-            return window.Get(() => window.Control<DataGridView>(grid).Rows.Cast<DataGridViewRow>()
-                .Where(row => (string)row.Cells[0].Value == field).Select(row => (string)row.Cells[1].Value).First());
-        }
-
         static string HexFile()
         {
-            string path = Path.GetTempFileName();
-            File.WriteAllLines(path, new[] { Record(0x4000, 0x02, 0x40, 0x03, 0x75, 0x81, 0x30), Record(0x5780, 0x12, 0x34, 0x56), ":00000001FF" });
-            return path;
-        }
-
-        static string Record(int address, params byte[] data)
-        {
-            byte[] bytes = new byte[] { (byte)data.Length, (byte)(address >> 8), (byte)address, 0 }.Concat(data).ToArray();
-            return ":" + BitConverter.ToString(bytes).Replace("-", "") + ((byte)-bytes.Sum(b => b)).ToString("X2");
+            return ProgramWindow.HexFile(ProgramWindow.HexRecord(0x4000, 0, 0x02, 0x40, 0x03, 0x75, 0x81, 0x30), ProgramWindow.HexRecord(0x5780, 0, 0x12, 0x34, 0x56));
         }
 
         [Fact]
@@ -69,9 +55,9 @@ namespace PeldeLor.Tests
             ProgramWindow window = SelectBoard(false);
 
             Assert.Equal(new[] { "SIB2M001", "SIB 2.0 Master Board", "0x0100", "0x0100" }, new[] {
-                Info(window, "MainboardInfoGrid", "ID"), Info(window, "MainboardInfoGrid", "Description"),
-                Info(window, "MainboardInfoGrid", "FirmwareVersion"), Info(window, "MainboardInfoGrid", "FpgaVersion") });
-            Assert.Equal(new[] { "SP350001", "SP3x" }, new[] { Info(window, "SubboardInfoGrid", "ID"), Info(window, "SubboardInfoGrid", "BoardTypeMajor") });
+                window.Info("MainboardInfoGrid", "ID"), window.Info("MainboardInfoGrid", "Description"),
+                window.Info("MainboardInfoGrid", "FirmwareVersion"), window.Info("MainboardInfoGrid", "FpgaVersion") });
+            Assert.Equal(new[] { "SP350001", "SP3x" }, new[] { window.Info("SubboardInfoGrid", "ID"), window.Info("SubboardInfoGrid", "BoardTypeMajor") });
             Assert.Equal("SP37", window.Text("DeviceLabel"));
             Assert.Equal(new object[] { "A4/5/7" }, window.Get(() => window.Control<ComboBox>("SiliconComboBox").Items.Cast<object>().ToArray()));
             Assert.Equal(new object[] { "0x4000" }, window.Get(() => window.Control<ComboBox>("CodeAdressComboBox").Items.Cast<object>().ToArray()));
@@ -94,7 +80,7 @@ namespace PeldeLor.Tests
             Assert.Empty(window.TakeMessages());
 
             window.SelectBoard(Board);
-            Assert.Equal(description, Info(window, "SubboardInfoGrid", "Description"));
+            Assert.Equal(description, window.Info("SubboardInfoGrid", "Description"));
         }
 
         [Fact]

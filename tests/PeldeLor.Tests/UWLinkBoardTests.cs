@@ -32,11 +32,6 @@ namespace PeldeLor.Tests
             window.SelectCombo("CodeAdressComboBox", address);
         }
 
-        static string Info(ProgramWindow window, string grid, string field)
-        {
-            return window.Get(() => Convert.ToString(window.Control<DataGridView>(grid).Rows.Cast<DataGridViewRow>().First(row => (string)row.Cells[0].Value == field).Cells[1].Value));
-        }
-
         static void WriteSubboardInfo(ProgramWindow window, Dictionary<string, string> fields)
         {
             window.Do(delegate
@@ -45,32 +40,6 @@ namespace PeldeLor.Tests
                     if (fields.ContainsKey((string)row.Cells[0].Value)) row.Cells[1].Value = fields[(string)row.Cells[0].Value];
             });
             window.Click("WriteSubboardButton");
-        }
-
-        static string Status(ProgramWindow window)
-        {
-            return window.Get(() => window.Control<ToolStripStatusLabel>("StatusLabel").Text);
-        }
-
-        static List<string> Items(ProgramWindow window, string combo)
-        {
-            return window.Get(() => window.Control<ComboBox>(combo).Items.Cast<object>().Select(item => item.ToString()).ToList());
-        }
-
-        /// <summary>An Intel HEX record of 16-bit address and data, as its text line.</summary>
-        static string Record(int address, byte[] data)
-        {
-            List<byte> record = new List<byte> { (byte)data.Length, (byte)(address >> 8), (byte)address, 0 };
-            record.AddRange(data);
-            record.Add((byte)-record.Sum(b => b));
-            return ":" + BitConverter.ToString(record.ToArray()).Replace("-", "");
-        }
-
-        static string HexFile(params string[] records)
-        {
-            string path = Path.GetTempFileName();
-            File.WriteAllLines(path, records.Concat(new[] { ":00000001FF" }));
-            return path;
         }
 
         static byte[] NewBytes(int count)
@@ -85,16 +54,16 @@ namespace PeldeLor.Tests
         {
             ProgramWindow window = Select(board);
 
-            Assert.Equal("IFXUWLNK", Info(window, "MainboardInfoGrid", "ID"));
-            Assert.Equal(board.Substring(8, 8), Info(window, "MainboardInfoGrid", "BoardSerialNumber"));
-            Assert.Equal("0x0103", Info(window, "MainboardInfoGrid", "FirmwareVersion"));
-            Assert.Equal(subboardID, Info(window, "SubboardInfoGrid", "ID"));
-            Assert.Equal(boardType, Info(window, "SubboardInfoGrid", "BoardTypeMajor"));
+            Assert.Equal("IFXUWLNK", window.Info("MainboardInfoGrid", "ID"));
+            Assert.Equal(board.Substring(8, 8), window.Info("MainboardInfoGrid", "BoardSerialNumber"));
+            Assert.Equal("0x0103", window.Info("MainboardInfoGrid", "FirmwareVersion"));
+            Assert.Equal(subboardID, window.Info("SubboardInfoGrid", "ID"));
+            Assert.Equal(boardType, window.Info("SubboardInfoGrid", "BoardTypeMajor"));
             Assert.Equal(device, window.Text("DeviceLabel"));
-            Assert.Equal(new List<string> { silicon }, Items(window, "SiliconComboBox"));
-            Assert.Equal(new List<string> { address }, Items(window, "CodeAdressComboBox"));
+            Assert.Equal(new List<string> { silicon }, window.Items("SiliconComboBox"));
+            Assert.Equal(new List<string> { address }, window.Items("CodeAdressComboBox"));
             Assert.Equal(features, string.Join(",", window.FeatureButtons()));
-            Assert.Equal("Read Board-Infos completed", Status(window));
+            Assert.Equal("Read Board-Infos completed", window.Status());
         }
 
         [Theory]
@@ -103,22 +72,22 @@ namespace PeldeLor.Tests
         public void EditedSubboardInformationIsWrittenAndReadAgain(string board)
         {
             ProgramWindow window = Select(board);
-            string description = Info(window, "SubboardInfoGrid", "Description");
+            string description = window.Info("SubboardInfoGrid", "Description");
             try
             {
                 // More than the subboard's EEPROM holds: the board refuses it and nothing changes.
                 string tooLong = new string('x', 255);
                 WriteSubboardInfo(window, new Dictionary<string, string> { { "BoardSerialNumber", tooLong }, { "BoardTypeMinor", tooLong }, { "Description", tooLong }, { "Producer", tooLong } });
                 Assert.Equal(new List<string> { "Warning: Could not write Subboard Infos: Read Board Info was not acknowledged!" }, window.TakeMessages());
-                Assert.Equal(description, Info(window, "SubboardInfoGrid", "Description"));
+                Assert.Equal(description, window.Info("SubboardInfoGrid", "Description"));
 
                 string edited = "Edited " + DateTime.Now.Ticks;
                 WriteSubboardInfo(window, new Dictionary<string, string> { { "Description", edited } });
-                Assert.Equal("Writing Subboard Eeprom successful", Status(window));
+                Assert.Equal("Writing Subboard Eeprom successful", window.Status());
 
                 Select(board);
-                Assert.Equal(edited, Info(window, "SubboardInfoGrid", "Description"));
-                Assert.Equal(board.Substring(8, 8) + "-1", Info(window, "SubboardInfoGrid", "BoardSerialNumber"));
+                Assert.Equal(edited, window.Info("SubboardInfoGrid", "Description"));
+                Assert.Equal(board.Substring(8, 8) + "-1", window.Info("SubboardInfoGrid", "BoardSerialNumber"));
                 Assert.Empty(window.TakeMessages());
             }
             finally
@@ -172,7 +141,7 @@ namespace PeldeLor.Tests
             ProgramWindow window = Select(board);
             Choose(window, silicon, address);
             window.SelectTab("ProgrammingPage");
-            string hex = HexFile(Record(codeStart + 0x20, NewBytes(12)));
+            string hex = ProgramWindow.HexFile(ProgramWindow.HexRecord(codeStart + 0x20, 0, NewBytes(12)));
             try
             {
                 window.Program(hex);
@@ -198,16 +167,16 @@ namespace PeldeLor.Tests
             Choose(window, "C13", "0xC000");
             window.Check("Erase Flash->User Config Sector", true);
             byte[] code = NewBytes(16), userConfig = NewBytes(16);
-            string hex = HexFile(Record(0xC000, code), Record(0xF300, userConfig));
+            string hex = ProgramWindow.HexFile(ProgramWindow.HexRecord(0xC000, 0, code), ProgramWindow.HexRecord(0xF300, 0, userConfig));
             window.SelectTab("ProgrammingPage");
             window.Program(hex);
             File.Delete(hex);
             window.SelectTab("AdvancedPage");
 
             window.Click("Read code flash");
-            Assert.Contains(Record(0xC000, code), window.SaveReadout());
+            Assert.Contains(ProgramWindow.HexRecord(0xC000, 0, code), window.SaveReadout());
             window.Click("Read user-config sector");
-            Assert.Contains(Record(0xF300, userConfig), window.SaveReadout());
+            Assert.Contains(ProgramWindow.HexRecord(0xF300, 0, userConfig), window.SaveReadout());
             window.Click("Read BRIRARA-config sector");
             Assert.Contains(window.SaveReadout(), line => line.StartsWith(":10B060000C13")); // the silicon version word
             Assert.Empty(window.TakeMessages());
@@ -220,7 +189,7 @@ namespace PeldeLor.Tests
             window.SelectTab("AdvancedPage");
             window.Click("Set normal mode");
 
-            Assert.Equal("Device set to Normal-Mode", Status(window));
+            Assert.Equal("Device set to Normal-Mode", window.Status());
             Assert.Empty(window.TakeMessages());
         }
 
@@ -231,7 +200,7 @@ namespace PeldeLor.Tests
             Choose(window, "A4/5/7", "0x4000");
             window.SelectTab("AdvancedPage");
             window.Click("Set shipping state");
-            Assert.Equal("Device set to shipping state", Status(window));
+            Assert.Equal("Device set to shipping state", window.Status());
             Assert.Empty(window.TakeMessages());
 
             Select(SP37);
