@@ -53,6 +53,8 @@ namespace PeldeLor.Tests
             guiThread.IsBackground = true;
             guiThread.Start();
             ready.WaitOne();
+            // Closed as at the program's end, so its controls are not left to the finalizer.
+            AppDomain.CurrentDomain.ProcessExit += delegate { Gui.Invoke(new MethodInvoker(Gui.Close)); };
             WaitIdle();
         }
 
