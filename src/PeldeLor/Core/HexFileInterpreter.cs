@@ -135,13 +135,14 @@ namespace PeldeLor.Core
 
         /// <summary>
         /// CRC-16/CCITT over From..To (inclusive, fill value where there is no data), stored high
-        /// byte first at At and At + 1.
+        /// byte first at At and At + 1. The fill value is stored where there is no data, so every
+        /// line of the range is handed out and written as the CRC counts it.
         /// </summary>
         public void AppendCRC16(int From, int To, int At)
         {
             byte[] data = new byte[To - From + 1];
             for (int i = 0; i < data.Length; i++)
-                data[i] = (byte)ValueAt(From + i);
+                Store(From + i, data[i] = (byte)ValueAt(From + i));
             ushort crc = crc16_ccitt(0xFFFF, data, data.Length);
             Store(At, crc >> 8);
             Store(At + 1, crc & 0xFF);

@@ -12,7 +12,7 @@ namespace PeldeLor.Core
     class SP49CMSISDAPBoard : ProgrammerMainboard
     {
         /// <summary>
-        /// The silicon version is left empty and the start address is set to uint.MaxValue, so no
+        /// The silicon version is left empty and the start address is set to 0xFFFF, so no
         /// option set or flash action applies until both are selected.
         /// </summary>
         public SP49CMSISDAPBoard(SP49BoardDevice Board)
@@ -24,7 +24,7 @@ namespace PeldeLor.Core
 
             _SelectedMainBoard = Board;
             _SelectedSiliconVersion = "";
-            _SelectedStartadresses = uint.MaxValue;
+            _SelectedStartadresses = 0xFFFF;
 
             AddAdvancedFeatures();
         }
