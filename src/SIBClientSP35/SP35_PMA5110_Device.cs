@@ -335,10 +335,17 @@ namespace SIBClientSP35
 
             set
             {
-                // The flag is cached only. No command is sent to the board when it changes.
                 this.CheckDisposed();
 
-                this.isUartEnabled = value;
+                // As for the baudrate: the cache is updated after the command succeeds, and an
+                // exception from Execute is swallowed.
+                try
+                {
+                    this.Execute(new UartEnableCommand(value));
+                    this.isUartEnabled = value;
+                }
+                catch
+                { }
             }
         }
 

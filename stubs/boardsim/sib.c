@@ -18,7 +18,7 @@
  *   answered Esc the first time their frame number comes, so the resent frame gets the reply).
  * Tests: boardsim_sib_event(serial, code, data, n) sends an event frame (sub-board plug 0xFFFE /
  * unplug 0xFFFD, push button up 0xFFFC / down 0xFFFB, GPIO 0xFFFA, VADJ 0xFFF8/0xFFF7, UART 0xF014
- * ...) and applies what it means to the board's state. */
+ * ...; UART data only while the UART is enabled) and applies what it means to the board's state. */
 #include "ft2232.h"
 #include "jtag.h"
 #include "sp35.h"
@@ -541,7 +541,7 @@ EXPORT int boardsim_sib_event(const char *serial, int code, const uint8_t *data,
       s->ext[p] = 1;
       s->in[p] = data[1] << 8 | data[2];
     }
-    event(b, code, data, n);
+    if (code != 0xF014 || s->uart_en) event(b, code, data, n);
   }
   pthread_mutex_unlock(&boardsim_lock);
   return b ? 0 : -1;

@@ -192,6 +192,19 @@ namespace PeldeLor.Tests
         }
 
         [Fact]
+        public void UsbEepromOfAListedBoardThatIsNotOpen()
+        {
+            UseBoards(SibBoard("LIB00001"));
+            Manager.Enabled = true;
+            Assert.True(Manager.ProgramUsbEeprom(Manager.ListConnectedDevices().Single(), new Ft2232EepromData { VendorId = 0x058B, ProductId = 0x002D,
+                Manufacturer = "Pelrebex Technologies", ManufacturerId = "IF", Description = "SIB V2.0", SerialNumber = "LIB00009" }));
+            Manager.RefreshDeviceList();
+            Assert.Equal(new[] { "LIB00009" }, Serials());
+            Assert.True(Manager.EraseUsbEeprom(Manager.ListConnectedDevices().Single()));
+            Assert.Equal("", Manager.ListConnectedDevices().Single().SerialNumber);
+        }
+
+        [Fact]
         public void OpenResetAndCloseABoardWithItsSubboardAndEeprom()
         {
             UseBoards(SibBoard("LIB00001"));

@@ -324,6 +324,20 @@ namespace PeldeLor.Tests
         }
 
         [Fact]
+        public void C5_UartEnableReachesTheBoard()
+        {
+            BlockingCollection<EventArgs> events = Listen();
+            sp.IsUartEnabled = false;
+            Assert.False(sp.IsUartEnabled);
+            boardsim_sib_event("SIB20001", 0xF014, new byte[] { 0x41 }, 1);     // a disabled UART receives nothing
+            Assert.Null(Next<UartDataReceivedEventArgs>(events, 500));
+            sp.IsUartEnabled = true;
+            Assert.True(sp.IsUartEnabled);
+            boardsim_sib_event("SIB20001", 0xF014, new byte[] { 0x42 }, 1);
+            Assert.Equal(new byte[] { 0x42 }, Next<UartDataReceivedEventArgs>(events).GetData());
+        }
+
+        [Fact]
         public void C6_DebugMemoryPcAndSteps()
         {
             LoadCode();

@@ -775,7 +775,7 @@ namespace IxviTec.Server
 				lock (this.lockObj)
 				{
 					int index = MasterBoardManager.IndexOf(this.connectedBoards, device.SerialNumber);
-					if (index != -1)
+					if (index != -1 && ((MasterBoard)this.connectedBoards[index]).IsOpen)
 					{
 						// An open board's own port B handle is reused, since opening the port a
 						// second time would fail.
