@@ -274,20 +274,18 @@ namespace IxviTec.Client.Eeprom {
         /// content it shows. A null template throws NullReferenceException.
         /// </summary>
         public EepromContent(EepromContent template) {
-            if (template is ReadOnlyEepromContent)
-                template = ((ReadOnlyEepromContent)template).eepromContent;
             /* Perform a deep copy */
-            this.boardId            = template.boardId;
-            this.boardTypeMajor     = template.boardTypeMajor;
-            this.boardTypeMinor     = template.boardTypeMinor;
-            this.description        = template.description;
-            this.hardwareRevision   = template.hardwareRevision;
-            this.patchLevel         = template.patchLevel;
-            this.errorMarker        = template.errorMarker;
-            this.productionDate     = template.productionDate;
-            this.producer           = template.producer;
-            this.doNotUpdate        = template.doNotUpdate;
-            this.type               = template.type;
+            this.boardId            = template.BoardId;
+            this.boardTypeMajor     = template.BoardTypeMajor;
+            this.boardTypeMinor     = template.BoardTypeMinor;
+            this.description        = template.Description;
+            this.hardwareRevision   = template.HardwareRevision;
+            this.patchLevel         = template.PatchLevel;
+            this.errorMarker        = template.ErrorMarker;
+            this.productionDate     = template.ProductionDate;
+            this.producer           = template.Producer;
+            this.doNotUpdate        = template.DoNotUpdate;
+            this.type               = template.Type;
             // changeLog is always null at this point in a constructor, so this Clear never runs.
             // The template must not be null, or the first field read throws
             // NullReferenceException.
@@ -296,13 +294,13 @@ namespace IxviTec.Client.Eeprom {
             // Each new collection copies the template's list of references. Later adds or removals
             // on either object do not affect the other, but both still point to the same entry
             // objects.
-            this.changeLog          = new ChangeLogEntryCollection(template.changeLog);
-            this.voltageSources     = new VoltageSourceEntryCollection(template.voltageSources);
-            this.ioPins             = new IOPinEntryCollection(template.ioPins);
-            this.pushButtons        = new PushButtonEntryCollection(template.pushButtons);
+            this.changeLog          = new ChangeLogEntryCollection(template.ChangeLog);
+            this.voltageSources     = new VoltageSourceEntryCollection(template.VoltageSources);
+            this.ioPins             = new IOPinEntryCollection(template.IOPins);
+            this.pushButtons        = new PushButtonEntryCollection(template.PushButtons);
             this.storedFirmwareVersions = new EepromFirmwareEntryCollection(
-                    template.storedFirmwareVersions);
-            this.extensions         = new ExtensionEntryCollection(template.extensions);
+                    template.StoredFirmwareVersions);
+            this.extensions         = new ExtensionEntryCollection(template.Extensions);
 
         } //EepromContent (EepromContent)
 
@@ -314,48 +312,50 @@ namespace IxviTec.Client.Eeprom {
             if (template == null)
                 throw new ArgumentNullException("template");
 
-            // Copying from itself would clear each collection and then enumerate the now empty
-            // list, losing every entry. This early return prevents that.
-            if (System.Object.ReferenceEquals(template, this))
+            // Copying from itself or its own read-only wrapper would clear each collection and
+            // then enumerate the now empty list, losing every entry. This early return prevents
+            // that.
+            if (System.Object.ReferenceEquals(template, this)
+                    || System.Object.ReferenceEquals(template, this.readOnlyWrapper))
                 return;
 
             /* Perform a deep copy of all values */
-            this.boardId            = template.boardId;
-            this.boardTypeMajor     = template.boardTypeMajor;
-            this.boardTypeMinor     = template.boardTypeMinor;
-            this.description        = template.description;
-            this.hardwareRevision   = template.hardwareRevision;
-            this.patchLevel         = template.patchLevel;
-            this.errorMarker        = template.errorMarker;
-            this.productionDate     = template.productionDate;
-            this.producer           = template.producer;
-            this.doNotUpdate        = template.doNotUpdate;
-            this.type               = template.type;
+            this.boardId            = template.BoardId;
+            this.boardTypeMajor     = template.BoardTypeMajor;
+            this.boardTypeMinor     = template.BoardTypeMinor;
+            this.description        = template.Description;
+            this.hardwareRevision   = template.HardwareRevision;
+            this.patchLevel         = template.PatchLevel;
+            this.errorMarker        = template.ErrorMarker;
+            this.productionDate     = template.ProductionDate;
+            this.producer           = template.Producer;
+            this.doNotUpdate        = template.DoNotUpdate;
+            this.type               = template.Type;
             // Each collection is cleared and refilled in place rather than replaced. Read-only
             // wrappers made earlier over this object wrap these same inner lists, so they keep
             // showing current data.
             this.changeLog.Clear();
-            foreach (ChangeLogEntry entry in template.changeLog) {
+            foreach (ChangeLogEntry entry in template.ChangeLog) {
                 this.changeLog.Add(entry);
             }
             this.voltageSources.Clear();
-            foreach (VoltageSourceEntry entry in template.voltageSources) {
+            foreach (VoltageSourceEntry entry in template.VoltageSources) {
                 this.voltageSources.Add(entry);
             }
             this.ioPins.Clear();
-            foreach (IOPinEntry entry in template.ioPins) {
+            foreach (IOPinEntry entry in template.IOPins) {
                 this.ioPins.Add(entry);
             }
             this.pushButtons.Clear();
-            foreach (PushButtonEntry entry in template.pushButtons) {
+            foreach (PushButtonEntry entry in template.PushButtons) {
                 this.pushButtons.Add(entry);
             }
             this.storedFirmwareVersions.Clear();
-            foreach (EepromFirmwareEntry entry in template.storedFirmwareVersions) {
+            foreach (EepromFirmwareEntry entry in template.StoredFirmwareVersions) {
                 this.storedFirmwareVersions.Add(entry);
             }
             this.extensions.Clear();
-            foreach (ExtensionEntry entry in template.extensions) {
+            foreach (ExtensionEntry entry in template.Extensions) {
                 this.extensions.Add(entry);
             }
 
@@ -674,7 +674,7 @@ namespace IxviTec.Client.Eeprom {
         /// </summary>
         [Serializable()]
         private class ReadOnlyEepromContent : EepromContent {
-            internal EepromContent  eepromContent;
+            private EepromContent   eepromContent;
 
             private ChangeLogEntryCollection        changeLogWrapper;
             private VoltageSourceEntryCollection    voltageSourcesWrapper;
