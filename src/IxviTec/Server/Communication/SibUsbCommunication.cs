@@ -1600,28 +1600,52 @@ namespace IxviTec.Server.Communication
                 this.disposed = true;
                 
                 // abort background threads and
-                this.writeThread.Interrupt();
-                this.readThread.Interrupt();
-                this.eventDispatcherThread.Interrupt();
+                if (this.writeThread != null)
+                {
+                    this.writeThread.Interrupt();
+                }
+                if (this.readThread != null)
+                {
+                    this.readThread.Interrupt();
+                }
+                if (this.eventDispatcherThread != null)
+                {
+                    this.eventDispatcherThread.Interrupt();
+                }
 
-                // disable event notification
-                FTD2XXNative.FT_SetEventNotification(handle,
-                    FTD2XXNative.FT_EventFlags.None,
-                    this.dataAvailableEventObject.SafeWaitHandle);
+                if (this.dataAvailableEventObject != null)
+                {
+                    // disable event notification
+                    FTD2XXNative.FT_SetEventNotification(handle,
+                        FTD2XXNative.FT_EventFlags.None,
+                        this.dataAvailableEventObject.SafeWaitHandle);
 
-                // release device and events
-                this.dataAvailableEventObject.Close();
+                    // release device and events
+                    this.dataAvailableEventObject.Close();
+                }
                 FTD2XXNative.FT_Close(handle);
                 this.handle = IntPtr.Zero;
 
                 // clear queues
-                this.sendQueue.Clear();
-                this.eventQueue.Clear();
-                this.pendingFrames.Clear();
+                if (this.sendQueue != null)
+                {
+                    this.sendQueue.Clear();
+                }
+                if (this.eventQueue != null)
+                {
+                    this.eventQueue.Clear();
+                }
+                if (this.pendingFrames != null)
+                {
+                    this.pendingFrames.Clear();
+                }
                 // The response set is cleared and then released. Callers blocked in Get wake up
                 // with no reply, and the command classes treat that as a timeout.
-                this.responseQueue.Clear();
-                this.responseQueue.ReleaseThreads = true;
+                if (this.responseQueue != null)
+                {
+                    this.responseQueue.Clear();
+                    this.responseQueue.ReleaseThreads = true;
+                }
             }
         }
 
