@@ -601,11 +601,17 @@ namespace IxviTec.Server.Jtag
 
     private static void Read(Stream s, byte[] buffer)
     {
-      // A single Read call has to fill the whole buffer. If a stream returns fewer bytes than
-      // requested, parsing stops with this error even when more data would have followed.
-      if (s.Read(buffer, 0, buffer.Length) != buffer.Length)
+      // Read is called repeatedly until the whole buffer is filled. Parsing stops with this error
+      // only when the stream ends before that.
+      int offset = 0;
+      while (offset < buffer.Length)
       {
-        throw new ArgumentException("Unexpected end of stream.");
+        int read = s.Read(buffer, offset, buffer.Length - offset);
+        if (read <= 0)
+        {
+          throw new ArgumentException("Unexpected end of stream.");
+        }
+        offset += read;
       }
     }
   }
