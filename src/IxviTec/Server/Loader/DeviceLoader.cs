@@ -191,7 +191,13 @@ namespace IxviTec.Server.Loader
 					ReloadPlugins();
 				}
 
-				Thread.Sleep(5000);
+				try
+				{
+					Thread.Sleep(5000);
+				}
+				catch (ThreadInterruptedException)
+				{
+				}
 			}
 		}
 
@@ -218,7 +224,10 @@ namespace IxviTec.Server.Loader
 						appDomain = CreateAppDomain(pluginDirectory);
 						// Lets code inside the plugin domain find the domain that created it.
 						appDomain.SetData("Creator", AppDomain.CurrentDomain);
-						remoteLoader = new RemoteLoader(null);
+						remoteLoader = (RemoteLoader) appDomain.CreateInstanceAndUnwrap(
+							typeof (RemoteLoader).Assembly.FullName, typeof (RemoteLoader).FullName, false,
+							BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
+							new object[] { null }, null, null);
 					}
 
 					LoadAssemblies();
