@@ -342,7 +342,7 @@ namespace PeldeLor.Tests
             board.GpioWrite(GpioPort.A, 0xF0, 0x50); // port X of the sub-board on the Master port
             Assert.Equal(board.GpioRead(GpioPort.A).ToString(), board.ExecuteCommandSequence("@BOARD0:GPIO:Read? X"));
             Assert.Equal(";" + (board.GpioRead(GpioPort.A) ^ 0x30), board.ExecuteCommandSequence("@SP350001:GPIO:Write X,0xF0,0x60;Read X"));
-            Assert.Equal("", board.ExecuteCommandSequence("No:Such:Command"));
+            Assert.Throws<SibScriptingException>(() => board.ExecuteCommandSequence("No:Such:Command"));
         }
 
         [Fact]
@@ -351,8 +351,8 @@ namespace PeldeLor.Tests
             UseBoards(SibBoard("LIB00001"));
             MasterBoard board = OpenBoard();
             board.GpioWrite(GpioPort.C, 0xFF, 0x11);
-            Assert.Equal("", board.ExecuteCommandSequence("GPIO:Write C,0xFF,0x22;Write C,0xFF,twenty"));
-            Assert.Equal("", board.ExecuteCommandSequence("GPIO:Read? Q"));
+            Assert.Throws<SibScriptingException>(() => board.ExecuteCommandSequence("GPIO:Write C,0xFF,0x22;Write C,0xFF,twenty"));
+            Assert.Throws<SibScriptingException>(() => board.ExecuteCommandSequence("GPIO:Read? Q"));
             Assert.Throws<SibScriptingException>(() => board.ExecuteCommandSequence("GPIO:Read? C,"));
             Assert.Equal(0x11, board.GpioRead(GpioPort.C));
         }

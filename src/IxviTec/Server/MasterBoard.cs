@@ -1549,6 +1549,7 @@ public class MasterBoard:MarshalByRefObject, IMasterBoard, IDisposable{
 		}catch{
 			cmdProc.Close();
 			File.Delete(tempFile); 
+			try { if (!isOpen) this.Open(); } catch {}
 			throw;
 		}
 		Thread.Sleep(50);
@@ -1756,7 +1757,7 @@ public class MasterBoard:MarshalByRefObject, IMasterBoard, IDisposable{
 			// A single command runs directly without a transaction.
 			return ExecuteCommand((ScriptingCommand)commands[0], null);
 		} catch {
-			return "";
+			throw;
 		}
 	}
 
