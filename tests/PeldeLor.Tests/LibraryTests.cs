@@ -205,6 +205,17 @@ namespace PeldeLor.Tests
         }
 
         [Fact]
+        public void UsbEepromOfAnOpenBoardLeavesItUsable()
+        {
+            UseBoards(SibBoard("LIB00001"));
+            MasterBoard board = OpenBoard();
+            Assert.True(Manager.ProgramUsbEeprom(Manager.ListConnectedDevices().Single(), new Ft2232EepromData { VendorId = 0x058B, ProductId = 0x002D,
+                Manufacturer = "Pelrebex Technologies", ManufacturerId = "IF", Description = "SIB V2.0", SerialNumber = "LIB00001" }, false));
+            board.GpioWrite(GpioPort.C, 0xFF, 0x5A);
+            Assert.Equal(0x5A, board.GpioRead(GpioPort.C));
+        }
+
+        [Fact]
         public void OpenResetAndCloseABoardWithItsSubboardAndEeprom()
         {
             UseBoards(SibBoard("LIB00001"));

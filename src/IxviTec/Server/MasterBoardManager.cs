@@ -486,7 +486,6 @@ namespace IxviTec.Server
 				// Boards seen before are moved out of this copy as they are found again; what is
 				// left over was unplugged.
 				IList oldBoardList = new ArrayList(this.connectedBoards);
-				connectedBoards.Clear();
 
 				try
 				{
@@ -494,10 +493,11 @@ namespace IxviTec.Server
 				}
 				catch
 				{
-					// On enumeration failure the list stays cleared, and boards in the old copy
-					// are neither closed nor reported as disconnected.
+					// On enumeration failure the current list is left as it is.
 					return;
 				}
+
+				connectedBoards.Clear();
 
 				foreach (var device in devices)
 				{
@@ -520,8 +520,15 @@ namespace IxviTec.Server
 							// tests whether open() actually succeeds.
 							if (this.autoOpen && !board.IsOpen)
 							{
-								board.Open();
-								board.ResetAsync();
+								try
+								{
+									board.Open();
+									board.ResetAsync();
+								}
+								catch
+								{
+									// the board stays listed and is tried again on the next refresh
+								}
 							}
 							// Remove the boards we have taken care of so we can track the
 							// boards we need to remove.
@@ -695,8 +702,8 @@ namespace IxviTec.Server
 
 			// Reads data before the null check below, so a null data argument fails here.
 			FTD2XXNative.FT_PROGRAM_DATA programData = data.ToProgramData();
-			// The handle may belong to an open MasterBoard's port B and is still closed below, on
-			// failure and on success.
+			// The handle may belong to an open MasterBoard's port B; such a handle is left open
+			// below, on failure and on success.
 			IntPtr handle = this.GetHandle(device);
 
 			if (handle == IntPtr.Zero)
@@ -706,7 +713,7 @@ namespace IxviTec.Server
 
 			if (FTD2XXNative.FT_EE_Program(handle, ref programData) != Status.Ok)
 			{
-				FTD2XXNative.FT_Close(handle);
+				this.CloseEepromHandle(handle);
 				return false;
 			}
 
@@ -717,7 +724,7 @@ namespace IxviTec.Server
 				FTD2XXNative.FT_CyclePort(handle);
 			}
 
-			FTD2XXNative.FT_Close(handle);
+			this.CloseEepromHandle(handle);
 
 			return true;
 		}
@@ -742,7 +749,7 @@ namespace IxviTec.Server
 
 			if (FTD2XXNative.FT_EraseEE(handle) != Status.Ok)
 			{
-				FTD2XXNative.FT_Close(handle);
+				this.CloseEepromHandle(handle);
 				return false;
 			}
 
@@ -751,7 +758,7 @@ namespace IxviTec.Server
 			    FTD2XXNative.FT_CyclePort(handle);
 			}
 
-            FTD2XXNative.FT_Close(handle);
+            this.CloseEepromHandle(handle);
             return true;
 		}
 
@@ -793,6 +800,21 @@ namespace IxviTec.Server
 				}
 			}
 			return handle;
+		}
+
+		private void CloseEepromHandle(IntPtr handle)
+		{
+			lock (this.lockObj)
+			{
+				foreach (MasterBoard mb in this.connectedBoards)
+				{
+					if (mb.IsOpen && mb.HandlePortB == handle)
+					{
+						return;
+					}
+				}
+			}
+			FTD2XXNative.FT_Close(handle);
 		}
 
 		private void FireMasterBoardConnected(object sender, MasterBoardChangedEventArgs args)
