@@ -74,9 +74,9 @@ namespace IxviTec.Server.Mpsse.Jtag.Commands
 
             protected internal override int TxByteCount
             {
-                // Each group of up to 8 pulses uses one 3-byte TMS command. For example, a count
+                // Each group of up to 7 pulses uses one 3-byte TMS command. For example, a count
                 // of 20 gives 2 full groups plus 1 partial group, which is 9 bytes.
-                get { return (3 * (this.count / 8)) + ((this.count % 8) > 0 ? 3 : 0); }
+                get { return (3 * (this.count / 7)) + ((this.count % 7) > 0 ? 3 : 0); }
             }
 
             public override object ReturnValue
@@ -91,11 +91,11 @@ namespace IxviTec.Server.Mpsse.Jtag.Commands
                 // holds clocks minus one, and the data byte is 0, so TMS stays low.
                 int tmsValues = 0x4B;
 
-                while (n >= 8)
+                while (n >= 7)
                 {
-                    n -= 8;
+                    n -= 7;
                     s.WriteByte((byte)tmsValues);
-                    s.WriteByte(7);
+                    s.WriteByte(6);
                     s.WriteByte((byte)0);
                 }
 
