@@ -206,8 +206,15 @@ namespace IxviTec.Server.Mpsse.Jtag.Commands
                 // byte needs copying.
                 if (n > 0)
                 {
+                    int index = this.SubCommands.Count - 1;
+
+                    while (!(this.SubCommands[index] is Mpsse.Commands.ClockDataBitsInCommand))
+                    {
+                        index--;
+                    }
+
                     int value = ((Mpsse.Commands.ClockDataBitsInCommand)
-                        this.SubCommands[this.SubCommands.Count - 1]).RxValue;
+                        this.SubCommands[index]).RxValue;
 
                     this.tdoBuffer[this.tdoBufferOffset + offset] = (byte)value;
                 }
