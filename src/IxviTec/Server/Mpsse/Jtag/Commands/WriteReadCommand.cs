@@ -185,14 +185,22 @@ namespace IxviTec.Server.Mpsse.Jtag.Commands
             }
             else
             {
-                // No bit was held back, so the partial-bits read is the last sub-command. With a
-                // whole number of bytes, nothing is left to copy here.
+                // No bit was held back, so the partial-bits read is the last bits read among the
+                // sub-commands. With a whole number of bytes, nothing is left to copy here.
                 int bitcount8 = bitCount % 8;
                 int byteCount = bitCount / 8;
                 int tdoValue = 0;
                 if (bitcount8 > 0)
                 {
-                    tdoValue = ((IxviTec.Server.Mpsse.Commands.ClockDataBitsInOutCommand)SubCommands[SubCommands.Count - 1]).RxValue;
+                    for (int i = SubCommands.Count - 1; i >= 0; i--)
+                    {
+                        IxviTec.Server.Mpsse.Commands.ClockDataBitsInOutCommand bitsCommand = SubCommands[i] as IxviTec.Server.Mpsse.Commands.ClockDataBitsInOutCommand;
+                        if (bitsCommand != null)
+                        {
+                            tdoValue = bitsCommand.RxValue;
+                            break;
+                        }
+                    }
                     tdoBuffer[tdoBufferOffset + byteCount] = (byte)tdoValue;
                 }
             }
