@@ -349,6 +349,7 @@ namespace PeldeLor.Tests
             Assert.Equal("33", board.ExecuteCommandSequence("GPIO:Read? C"));
             Assert.Equal(";68;0044", board.ExecuteCommandSequence("GPIO:Write C,0xFF,0x44;Read C;Read C @'{0:X4}'"));
             Assert.Equal("68", board.ExecuteCommandSequence("@BOARD:GPIO:Read? C"));
+            Assert.Equal(";0", board.ExecuteCommandSequence("GPIO:Write C,0xFF,0;Read C"));
 
             board.GpioWrite(GpioPort.A, 0xF0, 0x50); // port X of the sub-board on the Master port
             Assert.Equal(board.GpioRead(GpioPort.A).ToString(), board.ExecuteCommandSequence("@BOARD0:GPIO:Read? X"));

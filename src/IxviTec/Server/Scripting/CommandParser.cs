@@ -373,9 +373,8 @@ namespace IxviTec.Server.Scripting
             if (current == '0')
             {
                 ScanNext();
-                // A lone "0" followed only by EOF or a comma stays base 10. "0 " is followed by a
-                // space, so the space is skipped as the marker character, which is harmless for
-                // zero.
+                // A lone "0" followed only by EOF or a comma stays base 10. Any other character
+                // after it is only skipped when it is a radix marker or an octal digit.
                 if (current != EOF && current != ',')
                 {
                     // Still not EOF or comma...could be hex, bin or octal?
@@ -397,7 +396,10 @@ namespace IxviTec.Server.Scripting
                     }
 
                     // Skip trailing character.
-                    ScanNext();
+                    if (radix != 10)
+                    {
+                        ScanNext();
+                    }
                 }
             }
 
