@@ -278,9 +278,9 @@ namespace IxviTec.Server.Util {
                     ThrowError("Invalid line length.");
                 }
                 int loadOffset = HexStringToInt(line, 3, 2);
-                // A record must end below 0xFFFF, so offset 0xFFF0 with 0x10 bytes (sum 0x10000)
-                // is rejected.
-                if ((loadOffset + recordLength) >= 0xffff) {
+                // A record must end at or below 0xFFFF, so offset 0xFFF0 with 0x10 bytes (sum
+                // 0x10000) is accepted.
+                if ((loadOffset + recordLength) > 0x10000) {
                     ThrowError("Address out of range.");
                 }
                 int type = HexStringToInt(line, 7, 1);
