@@ -647,10 +647,10 @@ namespace PeldeLor.Core
                 }
                 if (ProductionDate != DateTime.MinValue)
                 {
-                    // The "/" in the format is the culture's date separator, so it is replaced
-                    // afterwards to keep the ten-character MM/dd/yyyy form that Decode parses. For
-                    // example, 5 March 2021 becomes "03/05/2021".
-                    string strTemp = ProductionDate.ToString("MM/dd/yyyy").ToString().Replace('.', '/');
+                    // The invariant culture keeps the "/" separator, giving the ten-character
+                    // MM/dd/yyyy form that Decode parses. For example, 5 March 2021 becomes
+                    // "03/05/2021".
+                    string strTemp = ProductionDate.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
 
                     retdata.Add(0x13);
                     retdata.Add((byte)strTemp.Length);
