@@ -22,12 +22,12 @@ namespace PeldeLor.Core
         /// </summary>
         protected FTDI UwlinkPortBHandle;
         //RX-Thread & process
-        private static ManualResetEvent RxEvent = new ManualResetEvent(false);
+        private ManualResetEvent RxEvent = new ManualResetEvent(false);
         /// <summary>
-        /// Both events are static, so every CUWLink instance shares them. Setting them wakes
-        /// whichever receive thread is waiting.
+        /// Both events belong to this CUWLink instance. Setting them wakes only this instance's
+        /// receive thread.
         /// </summary>
-        private static AutoResetEvent AbortThread = new AutoResetEvent(false);
+        private AutoResetEvent AbortThread = new AutoResetEvent(false);
         private Thread RxThread;
         private bool WaitForRxData;
         /// <summary>
