@@ -234,7 +234,6 @@ namespace PeldeLor.Core
 
             List<byte> txbuf = new List<byte>();
             txbuf.Add(0xA4);
-            bitpattern = 0xFF;
             txbuf.Add(bitpattern);
             // Every sensor command has the same layout: opcode, payload, then CRC-16 (seed 0xFFFF)
             // over all preceding bytes, high byte first.
