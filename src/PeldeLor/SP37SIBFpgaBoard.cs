@@ -527,6 +527,10 @@ namespace PeldeLor
                     throw new Exception("Error during I2C " +
                         "communication with device: No reply from device");
                 }
+                else
+                {
+                    throw new Exception(ex.Message);
+                }
             }
 
             if (status.CommandCount > 0 || status.CrcFail ||
@@ -554,11 +558,11 @@ namespace PeldeLor
             {
                 // Only two of the three slots are ever set here.
                 sectors = new bool[3];
-                if (opts[2].Nodes[0].Checked)
+                if (opts[2].Checked && opts[2].Nodes[0].Checked)
                 {
                     sectors[0] = true;
                 }
-                if (opts[2].Nodes[1].Checked)
+                if (opts[2].Checked && opts[2].Nodes[1].Checked)
                 {
                     sectors[1] = true;
                 }
@@ -606,6 +610,10 @@ namespace PeldeLor
                 {
                     throw new Exception("Error during I2C " +
                         "communication with device: No reply from device");
+                }
+                else
+                {
+                    throw new Exception(ex.Message);
                 }
             }
 
@@ -687,6 +695,10 @@ namespace PeldeLor
                     {
                         throw new Exception("Error during I2C communication " +
                             "with device: No reply from device");
+                    }
+                    else
+                    {
+                        throw new Exception(ex.Message);
                     }
                 }
 
@@ -824,6 +836,10 @@ namespace PeldeLor
                     throw new Exception("Error during I2C " +
                         "communication with device: No reply from device");
                 }
+                else
+                {
+                    throw new Exception(ex.Message);
+                }
             }
 
             if (status.CommandCount > 0 || status.CrcFail ||
@@ -854,6 +870,10 @@ namespace PeldeLor
                 {
                     throw new Exception("Error during I2C " +
                         "communication with device: No reply from device");
+                }
+                else
+                {
+                    throw new Exception(ex.Message);
                 }
             }
 
