@@ -1550,8 +1550,8 @@ namespace PeldeLor
                 throw new Exception("Could not read Acceleration from sensor!");
             }
             //Check CRC
-            ushort expectedCRC = (ushort)(i2cArray[0].TransmitBuffer[i2cArray[0].TransmitBuffer.Length - 2] * 256 + i2cArray[0].TransmitBuffer[i2cArray[0].TransmitBuffer.Length - 1]);
-            ushort calcCRC = SIBMessage.crc16_ccitt(0xffff, i2cArray[0].TransmitBuffer, i2cArray[0].TransmitBuffer.Length - 2);
+            ushort expectedCRC = (ushort)(i2cArray[1].TransmitBuffer[i2cArray[1].TransmitBuffer.Length - 2] * 256 + i2cArray[1].TransmitBuffer[i2cArray[1].TransmitBuffer.Length - 1]);
+            ushort calcCRC = SIBMessage.crc16_ccitt(0xffff, i2cArray[1].TransmitBuffer, i2cArray[1].TransmitBuffer.Length - 2);
 
             // The reply is read from frame index 1.
             byte[] rcvBuffer = new byte[i2cArray[1].TransmitBuffer.Length - 2];
@@ -1601,8 +1601,8 @@ namespace PeldeLor
                 throw new Exception("Could not read Acceleration from sensor!");
             }
             //Check CRC
-            ushort expectedCRC = (ushort)(i2cArray[0].TransmitBuffer[i2cArray[0].TransmitBuffer.Length - 2] * 256 + i2cArray[0].TransmitBuffer[i2cArray[0].TransmitBuffer.Length - 1]);
-            ushort calcCRC = SIBMessage.crc16_ccitt(0xffff, i2cArray[0].TransmitBuffer, i2cArray[0].TransmitBuffer.Length - 2);
+            ushort expectedCRC = (ushort)(i2cArray[1].TransmitBuffer[i2cArray[1].TransmitBuffer.Length - 2] * 256 + i2cArray[1].TransmitBuffer[i2cArray[1].TransmitBuffer.Length - 1]);
+            ushort calcCRC = SIBMessage.crc16_ccitt(0xffff, i2cArray[1].TransmitBuffer, i2cArray[1].TransmitBuffer.Length - 2);
 
             byte[] rcvBuffer = new byte[i2cArray[1].TransmitBuffer.Length - 2];
             for (int i = 0; i < rcvBuffer.Length; i++)
@@ -1653,8 +1653,8 @@ namespace PeldeLor
                 throw new Exception("Could not read Acceleration from sensor!");
             }
             //Check CRC
-            ushort expectedCRC = (ushort)(i2cArray[0].TransmitBuffer[i2cArray[0].TransmitBuffer.Length - 2] * 256 + i2cArray[0].TransmitBuffer[i2cArray[0].TransmitBuffer.Length - 1]);
-            ushort calcCRC = SIBMessage.crc16_ccitt(0xffff, i2cArray[0].TransmitBuffer, i2cArray[0].TransmitBuffer.Length - 2);
+            ushort expectedCRC = (ushort)(i2cArray[1].TransmitBuffer[i2cArray[1].TransmitBuffer.Length - 2] * 256 + i2cArray[1].TransmitBuffer[i2cArray[1].TransmitBuffer.Length - 1]);
+            ushort calcCRC = SIBMessage.crc16_ccitt(0xffff, i2cArray[1].TransmitBuffer, i2cArray[1].TransmitBuffer.Length - 2);
 
             byte[] rcvBuffer = new byte[i2cArray[1].TransmitBuffer.Length - 2];
             for (int i = 0; i < rcvBuffer.Length; i++)
@@ -1701,8 +1701,8 @@ namespace PeldeLor
                 throw new Exception("Could not read Acceleration from sensor!");
             }
             //Check CRC
-            ushort expectedCRC = (ushort)(i2cArray[0].TransmitBuffer[i2cArray[0].TransmitBuffer.Length - 2] * 256 + i2cArray[0].TransmitBuffer[i2cArray[0].TransmitBuffer.Length - 1]);
-            ushort calcCRC = SIBMessage.crc16_ccitt(0xffff, i2cArray[0].TransmitBuffer, i2cArray[0].TransmitBuffer.Length - 2);
+            ushort expectedCRC = (ushort)(i2cArray[1].TransmitBuffer[i2cArray[1].TransmitBuffer.Length - 2] * 256 + i2cArray[1].TransmitBuffer[i2cArray[1].TransmitBuffer.Length - 1]);
+            ushort calcCRC = SIBMessage.crc16_ccitt(0xffff, i2cArray[1].TransmitBuffer, i2cArray[1].TransmitBuffer.Length - 2);
 
             byte[] rcvBuffer = new byte[i2cArray[1].TransmitBuffer.Length - 2];
             for (int i = 0; i < rcvBuffer.Length; i++)
