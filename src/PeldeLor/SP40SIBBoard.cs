@@ -982,7 +982,7 @@ namespace PeldeLor
                     if (recv.Acknowledged == false)
                         throw new Exception("Could not read flash line from sensor!");
                     recv.RemoveContentByteAt(0);
-                    for (int j = 0; j < recv.Content.Length - 2; j++)
+                    for (int j = 0; j < recv.Content.Length - 1; j++)
                     {
                         if (recv.Content[j] != WriteData[i, j])
                         {
@@ -1672,7 +1672,7 @@ namespace PeldeLor
                 // 12288.
                 while (offset < Sizes[j])
                 {
-                    worker.ReportProgress((int)(5 + ((100.0 * line) / (1.0 * TotalLines))), "Reading line " + line + " of " + TotalLines);
+                    if (worker != null) worker.ReportProgress((int)(5 + ((100.0 * line) / (1.0 * TotalLines))), "Reading line " + line + " of " + TotalLines);
                     //Send command
                     List<byte> Command = new List<byte>();
                     Command.Add(0xA2);
@@ -1793,7 +1793,7 @@ namespace PeldeLor
             {
                 while (offset < Sizes[j])
                 {
-                    worker.ReportProgress((int)(5 + ((100.0 * line) / (1.0 * TotalLines))), "Reading line " + line + " of " + TotalLines);
+                    if (worker != null) worker.ReportProgress((int)(5 + ((100.0 * line) / (1.0 * TotalLines))), "Reading line " + line + " of " + TotalLines);
                     //Send command
                     List<byte> Command = new List<byte>();
                     Command.Add(0xA2);
@@ -1929,7 +1929,7 @@ namespace PeldeLor
             {
                 while (offset < Sizes[j])
                 {
-                    worker.ReportProgress((int)(5 + ((100.0 * line) / (1.0 * TotalLines))), "Reading line " + line + " of " + TotalLines);
+                    if (worker != null) worker.ReportProgress((int)(5 + ((100.0 * line) / (1.0 * TotalLines))), "Reading line " + line + " of " + TotalLines);
                     //Send command
                     List<byte> Command = new List<byte>();
                     Command.Add(0xA2);
