@@ -290,15 +290,9 @@ namespace SIBClientSP35
                 this.CheckDisposed();
 
                 // On success the cache is updated right after the command. Any exception from
-                // Execute is swallowed, leaving the previous baud rate cached and nothing raised
-                // to the caller.
-                try
-                {
-                    this.Execute(new UartBaudrateCommand(value));
-                    this.uartBaudrate = value;
-                }
-                catch
-                { }
+                // Execute leaves the previous baud rate cached and is passed on to the caller.
+                this.Execute(new UartBaudrateCommand(value));
+                this.uartBaudrate = value;
             }
         }
 
@@ -338,14 +332,9 @@ namespace SIBClientSP35
                 this.CheckDisposed();
 
                 // As for the baudrate: the cache is updated after the command succeeds, and an
-                // exception from Execute is swallowed.
-                try
-                {
-                    this.Execute(new UartEnableCommand(value));
-                    this.isUartEnabled = value;
-                }
-                catch
-                { }
+                // exception from Execute is passed on.
+                this.Execute(new UartEnableCommand(value));
+                this.isUartEnabled = value;
             }
         }
 
@@ -3035,7 +3024,7 @@ namespace SIBClientSP35
                     // Address and offset advance by 32 each pass.
                     for (; count >= 32; count -= 32)
                     {
-                        this.Execute(new FlashLineWriteProgramMetaCommand(address, dataArray, offset, 32));
+                        this.Execute(new FlashLineWriteTestMetaCommand(address, dataArray, offset, 32));
                         address += 32;
                         offset += 32;
                     }
@@ -3044,7 +3033,7 @@ namespace SIBClientSP35
                     // exact multiple of 32 leaves nothing here.
                     if (count > 0)
                     {
-                        this.Execute(new FlashLineWriteProgramMetaCommand(address, dataArray, offset, count));
+                        this.Execute(new FlashLineWriteTestMetaCommand(address, dataArray, offset, count));
                     }
 
                     break;
