@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Threading;
 
 namespace SP4xFTDIBoardInterface_NET
 {
@@ -13,6 +14,8 @@ namespace SP4xFTDIBoardInterface_NET
     {
         /// DLL API reference and management...
         static IntPtr hBoardDll = IntPtr.Zero;
+        static int BoardDllUsers = 0;
+        bool HoldsBoardDll = false;
 
         static IntPtr pFT_Interface_GetNumConnectedTargetBoards = IntPtr.Zero;
         static IntPtr pFT_Interface_GetSerialOfTargetboard = IntPtr.Zero;
@@ -64,7 +67,7 @@ namespace SP4xFTDIBoardInterface_NET
         private delegate UInt32 tFT_Interface_GetNumConnectedTargetBoards();
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private delegate FT_STATUS tFT_Interface_GetSNs(StringBuilder TargetBuffer, UInt32 BufferLen, ref UInt16 NumberConnectedBoards);
+        private delegate FT_STATUS tFT_Interface_GetSNs(byte[] TargetBuffer, UInt32 BufferLen, ref UInt16 NumberConnectedBoards);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         private delegate FT_STATUS tFT_Interface_GetSerialOfTargetboard(UInt32 BoardIndex, StringBuilder TargetBuffer, UInt32 BufferLen);
@@ -92,6 +95,8 @@ namespace SP4xFTDIBoardInterface_NET
             }
             if (!hBoardDll.Equals(IntPtr.Zero))
             {
+                Interlocked.Increment(ref BoardDllUsers);
+                HoldsBoardDll = true;
                 pFT_Interface_GetNumConnectedTargetBoards = GetProcAddress(hBoardDll, "Interface_GetNumConnectedTargetBoards");
                 pFT_Interface_GetSerialOfTargetboard = GetProcAddress(hBoardDll, "Interface_GetSerialOfTargetboard");
                 pFT_Interface_GetSNs = GetProcAddress(hBoardDll, "Interface_GetSNs");
@@ -121,12 +126,14 @@ namespace SP4xFTDIBoardInterface_NET
         /// Disconnects App from DLL...
         ~SP4xFTDIBoardInterface_Manager()
         {
-            // The handle is shared, so finalizing any one instance frees the library for every
-            // other live instance too. Those instances keep delegates that point into the unloaded
-            // module.
-            FreeLibrary(hBoardDll);
+            // The handle is shared, so the library is freed only when the last instance that
+            // holds it is finalized.
+            if (HoldsBoardDll && Interlocked.Decrement(ref BoardDllUsers) == 0)
+            {
+                FreeLibrary(hBoardDll);
 
-            hBoardDll = IntPtr.Zero;
+                hBoardDll = IntPtr.Zero;
+            }
         }
 
 
@@ -161,9 +168,10 @@ namespace SP4xFTDIBoardInterface_NET
             // boards the driver may report.
             UInt32 NumChars = (UInt32)SNsTargetBuffer.Length*16;
 
-            StringBuilder sB = new StringBuilder((int)NumChars);
+            // A byte buffer, as a StringBuilder would end at the NUL after the first serial.
+            byte[] Buffer = new byte[NumChars];
 
-            FT_STATUS status = DLL_Interface_GetSNs(sB, NumChars, ref NumBoardsFound);
+            FT_STATUS status = DLL_Interface_GetSNs(Buffer, NumChars, ref NumBoardsFound);
 
             if (status != FT_STATUS.FT_OK)
             {
@@ -171,10 +179,10 @@ namespace SP4xFTDIBoardInterface_NET
             }
 
             // NumBoardsFound is set by the driver. If it exceeds the array length, this loop
-            // throws IndexOutOfRangeException.
+            // throws IndexOutOfRangeException. Each serial fills its 16-character slot up to a NUL.
             for (int SNsindex = 0; SNsindex < (int)NumBoardsFound; SNsindex++)
             {
-                SNsTargetBuffer[SNsindex] = sB.ToString();
+                SNsTargetBuffer[SNsindex] = Encoding.ASCII.GetString(Buffer, SNsindex * 16, 16).Split('\0')[0];
             }
 
             return FT_STATUS.FT_OK;
