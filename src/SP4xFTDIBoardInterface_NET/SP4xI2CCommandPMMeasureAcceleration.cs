@@ -16,9 +16,9 @@ namespace SP4xFTDIBoardInterface_NET
             _TransmitBuffer = new byte[_BytesToTransmit];
             _TransmitBuffer[0] = 0xA9; // Cmd - MeasureAcceleration
             _TransmitBuffer[1] = (byte)((Config >> 8) & 0xFF);
-            // Both bytes take the high byte of Config, so the low byte is never sent; for example,
-            // 0x1234 goes out as 0x12 0x12.
-            _TransmitBuffer[2] = (byte)((Config >> 8) & 0xFF);
+            // The high byte of Config is sent first, then the low byte; for example,
+            // 0x1234 goes out as 0x12 0x34.
+            _TransmitBuffer[2] = (byte)(Config & 0xFF);
             _BytesToReceive = 9;   // 3 data bytes + 6 CRC bytes
             _ReceiveBuffer = new byte[_BytesToReceive];
             // Ten milliseconds covers the shorter configurations; the own note says some need up
