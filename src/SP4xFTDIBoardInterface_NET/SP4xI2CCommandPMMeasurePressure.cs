@@ -15,9 +15,8 @@ namespace SP4xFTDIBoardInterface_NET
             _TransmitBuffer = new byte[_BytesToTransmit];
             _TransmitBuffer[0] = 0xA8; // Cmd - MeasurePressure
             _TransmitBuffer[1] = (byte)((Config >> 8) & 0xFF);
-            // As in the acceleration command, both bytes carry Config's high byte, so the low byte
-            // is never sent.
-            _TransmitBuffer[2] = (byte)((Config >> 8) & 0xFF);
+            // Byte 1 carries Config's high byte and byte 2 carries its low byte.
+            _TransmitBuffer[2] = (byte)(Config & 0xFF);
             _BytesToReceive = 9;
             _ReceiveBuffer = new byte[_BytesToReceive];
             _DelayTransmitToReceiveUs = 10000; // Note This time can get increased to upper to 30ms based on the configuration. 
