@@ -269,11 +269,11 @@ namespace PeldeLor
             {
                 blockChecked = new bool[3];
                 uint tmp = 0;
-                if (options_local[1].Nodes[0].Checked == true)
+                if (options_local[1].Checked == true && options_local[1].Nodes[0].Checked == true)
                 {
                     blockChecked[0] = true;
                 }
-                if (options_local[1].Nodes[1].Checked == true)
+                if (options_local[1].Checked == true && options_local[1].Nodes[1].Checked == true)
                 {
                     blockChecked[1] = true;
                 }

@@ -388,9 +388,9 @@ namespace PeldeLor
             if (_SelectedStartadresses == 0xB800 && (_SelectedSiliconVersion == "C11" || _SelectedSiliconVersion == "C13" || _SelectedSiliconVersion == "C14"))
             {
                 cpyEraseSectors = new bool[3];
-                if (cpyOptions[1].Nodes[0].Checked == true) cpyEraseSectors[0] = true;
-                if (cpyOptions[1].Nodes[1].Checked == true) cpyEraseSectors[1] = true;
-                if (cpyOptions[1].Nodes[2].Checked == true) cpyEraseSectors[2] = true;
+                if (cpyOptions[1].Checked == true && cpyOptions[1].Nodes[0].Checked == true) cpyEraseSectors[0] = true;
+                if (cpyOptions[1].Checked == true && cpyOptions[1].Nodes[1].Checked == true) cpyEraseSectors[1] = true;
+                if (cpyOptions[1].Checked == true && cpyOptions[1].Nodes[2].Checked == true) cpyEraseSectors[2] = true;
 
                 // When the Extended sector is checked, request 0x02 is used, whatever the other
                 // boxes say. This is the same request used when all three are checked. Only
@@ -408,8 +408,8 @@ namespace PeldeLor
             else if (_SelectedStartadresses == 0xC000 && (_SelectedSiliconVersion == "C11" || _SelectedSiliconVersion == "C13" || _SelectedSiliconVersion == "C14"))
             {
                 cpyEraseSectors = new bool[2];
-                if (cpyOptions[1].Nodes[0].Checked == true) cpyEraseSectors[0] = true;
-                if (cpyOptions[1].Nodes[1].Checked == true) cpyEraseSectors[1] = true;
+                if (cpyOptions[1].Checked == true && cpyOptions[1].Nodes[0].Checked == true) cpyEraseSectors[0] = true;
+                if (cpyOptions[1].Checked == true && cpyOptions[1].Nodes[1].Checked == true) cpyEraseSectors[1] = true;
 
                 // For 0xC000, both boxes checked merge into the single request 0x02. Otherwise up
                 // to two separate requests go out.
@@ -464,9 +464,9 @@ namespace PeldeLor
             if (_SelectedStartadresses == 0xB800 && (_SelectedSiliconVersion == "C11" || _SelectedSiliconVersion == "C13" || _SelectedSiliconVersion == "C14"))
             {
                 cpyEraseSectors = new bool[3];
-                if (cpyOptions[1].Nodes[0].Checked == true) cpyEraseSectors[0] = true;
-                if (cpyOptions[1].Nodes[1].Checked == true) cpyEraseSectors[1] = true;
-                if (cpyOptions[1].Nodes[2].Checked == true) cpyEraseSectors[2] = true;
+                if (cpyOptions[1].Checked == true && cpyOptions[1].Nodes[0].Checked == true) cpyEraseSectors[0] = true;
+                if (cpyOptions[1].Checked == true && cpyOptions[1].Nodes[1].Checked == true) cpyEraseSectors[1] = true;
+                if (cpyOptions[1].Checked == true && cpyOptions[1].Nodes[2].Checked == true) cpyEraseSectors[2] = true;
 
                 if ((cpyEraseSectors[0] == true && cpyEraseSectors[1] == true && cpyEraseSectors[2] == true) || (cpyEraseSectors[2] == true))
                 {
@@ -481,8 +481,8 @@ namespace PeldeLor
             else if (_SelectedStartadresses == 0xC000 && (_SelectedSiliconVersion == "C11" || _SelectedSiliconVersion == "C13" || _SelectedSiliconVersion == "C14"))
             {
                 cpyEraseSectors = new bool[2];
-                if (cpyOptions[1].Nodes[0].Checked == true) cpyEraseSectors[0] = true;
-                if (cpyOptions[1].Nodes[1].Checked == true) cpyEraseSectors[1] = true;
+                if (cpyOptions[1].Checked == true && cpyOptions[1].Nodes[0].Checked == true) cpyEraseSectors[0] = true;
+                if (cpyOptions[1].Checked == true && cpyOptions[1].Nodes[1].Checked == true) cpyEraseSectors[1] = true;
 
                 // For 0xC000, both boxes give 0x08 | 0x10 = 0x18, with no extra bit. This differs
                 // from the request code 0x02 used for the erase itself.

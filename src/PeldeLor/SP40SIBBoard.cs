@@ -310,9 +310,9 @@ namespace PeldeLor
             if (this._SelectedStartadresses == 0xB800 && (this._SelectedSiliconVersion == "C11" || this._SelectedSiliconVersion == "C13" || this._SelectedSiliconVersion == "C14"))
             {
                 erasesel = new bool[3];
-                if (myoptions[1].Nodes[0].Checked == true) erasesel[0] = true; //Code
-                if (myoptions[1].Nodes[1].Checked == true) erasesel[1] = true; // User Config
-                if (myoptions[1].Nodes[2].Checked == true) erasesel[2] = true; //Extended Code
+                if (myoptions[1].Checked == true && myoptions[1].Nodes[0].Checked == true) erasesel[0] = true; //Code
+                if (myoptions[1].Checked == true && myoptions[1].Nodes[1].Checked == true) erasesel[1] = true; // User Config
+                if (myoptions[1].Checked == true && myoptions[1].Nodes[2].Checked == true) erasesel[2] = true; //Extended Code
                 // When the extended code sector is selected, erase command 2 is used whatever else
                 // is chosen. When only the code sector is selected, command 3 is used. With
                 // nothing selected, EraseCmd stays 0 and command 0 is still sent.
@@ -330,8 +330,8 @@ namespace PeldeLor
                 if (this._SelectedStartadresses == 0xC000 && (this._SelectedSiliconVersion == "C11" || this._SelectedSiliconVersion == "C13" || this._SelectedSiliconVersion == "C14"))
                 {
                     erasesel = new bool[2];
-                    if (myoptions[1].Nodes[0].Checked == true) erasesel[0] = true; //Code
-                    if (myoptions[1].Nodes[1].Checked == true) erasesel[1] = true; // User Config
+                    if (myoptions[1].Checked == true && myoptions[1].Nodes[0].Checked == true) erasesel[0] = true; //Code
+                    if (myoptions[1].Checked == true && myoptions[1].Nodes[1].Checked == true) erasesel[1] = true; // User Config
                     if (erasesel[0] == true && erasesel[1] == true)
                     {
                         EraseCmd = 2;
@@ -389,9 +389,9 @@ namespace PeldeLor
                 // The selection is rebuilt here because EraseCmd is reused as the check-erased
                 // mask and its value from the erase step must not carry over.
                 erasesel = new bool[3];
-                if (myoptions[1].Nodes[0].Checked == true) erasesel[0] = true; //Code
-                if (myoptions[1].Nodes[1].Checked == true) erasesel[1] = true; // User Config
-                if (myoptions[1].Nodes[2].Checked == true) erasesel[2] = true; //Extended Code
+                if (myoptions[1].Checked == true && myoptions[1].Nodes[0].Checked == true) erasesel[0] = true; //Code
+                if (myoptions[1].Checked == true && myoptions[1].Nodes[1].Checked == true) erasesel[1] = true; // User Config
+                if (myoptions[1].Checked == true && myoptions[1].Nodes[2].Checked == true) erasesel[2] = true; //Extended Code
                 // This is the check-erased mask. 0x1C is used whenever the extended code sector
                 // was erased. Otherwise bit 0x08 stands for the code sector and 0x10 for the user
                 // config sector, so both together give 0x18.
@@ -410,8 +410,8 @@ namespace PeldeLor
                 if (this._SelectedStartadresses == 0xC000 && (this._SelectedSiliconVersion == "C11" || this._SelectedSiliconVersion == "C13" || this._SelectedSiliconVersion == "C14"))
                 {
                     erasesel = new bool[2];
-                    if (myoptions[1].Nodes[0].Checked == true) erasesel[0] = true; //Code
-                    if (myoptions[1].Nodes[1].Checked == true) erasesel[1] = true; // User Config
+                    if (myoptions[1].Checked == true && myoptions[1].Nodes[0].Checked == true) erasesel[0] = true; //Code
+                    if (myoptions[1].Checked == true && myoptions[1].Nodes[1].Checked == true) erasesel[1] = true; // User Config
                     if (erasesel[0] == true)
                         EraseCmd = 0x08;
                     if (erasesel[1] == true)

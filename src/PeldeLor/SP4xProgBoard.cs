@@ -370,13 +370,13 @@ namespace PeldeLor
                 {
                     sectorSelection = new bool[3];
 
-                    if (new_options[1].Nodes[0].Checked) //0x0b: code sector
+                    if (new_options[1].Checked && new_options[1].Nodes[0].Checked) //0x0b: code sector
                         sectorSelection[0] = true;
 
-                    if (new_options[1].Nodes[1].Checked) //0x0c: user config sector
+                    if (new_options[1].Checked && new_options[1].Nodes[1].Checked) //0x0c: user config sector
                         sectorSelection[1] = true;
 
-                    if (new_options[1].Nodes[2].Checked) //0x0d: extended code sector
+                    if (new_options[1].Checked && new_options[1].Nodes[2].Checked) //0x0d: extended code sector
                         sectorSelection[2] = true;
 
                     // Sector erase command: 0b010 when the extended code sector is selected,
@@ -405,10 +405,10 @@ namespace PeldeLor
                 {
                     sectorSelection = new bool[2];
 
-                    if (new_options[1].Nodes[0].Checked) //0x0b: code sector
+                    if (new_options[1].Checked && new_options[1].Nodes[0].Checked) //0x0b: code sector
                         sectorSelection[0] = true;
 
-                    if (new_options[1].Nodes[1].Checked) //0x0c: user config sector
+                    if (new_options[1].Checked && new_options[1].Nodes[1].Checked) //0x0c: user config sector
                         sectorSelection[1] = true;
 
                     if (sectorSelection[0] && sectorSelection[1])
@@ -453,13 +453,13 @@ namespace PeldeLor
                 {
                     sectorSelection = new bool[3];
 
-                    if (new_options[1].Nodes[0].Checked) //0x0b: code sector
+                    if (new_options[1].Checked && new_options[1].Nodes[0].Checked) //0x0b: code sector
                         sectorSelection[0] = true;
 
-                    if (new_options[1].Nodes[1].Checked) //0x0c: user config sector
+                    if (new_options[1].Checked && new_options[1].Nodes[1].Checked) //0x0c: user config sector
                         sectorSelection[1] = true;
 
-                    if (new_options[1].Nodes[2].Checked) //0x0d: extended code sector
+                    if (new_options[1].Checked && new_options[1].Nodes[2].Checked) //0x0d: extended code sector
                         sectorSelection[2] = true;
 
                     // Check-erased mask, built from bits 2..4: 0b11100 covers all sectors, 0b01000
@@ -486,10 +486,10 @@ namespace PeldeLor
                 {
                     sectorSelection = new bool[2];
 
-                    if (new_options[1].Nodes[0].Checked) //0x0b: code sector
+                    if (new_options[1].Checked && new_options[1].Nodes[0].Checked) //0x0b: code sector
                         sectorSelection[0] = true;
 
-                    if (new_options[1].Nodes[1].Checked) //0x0c: user config sector
+                    if (new_options[1].Checked && new_options[1].Nodes[1].Checked) //0x0c: user config sector
                         sectorSelection[1] = true;
 
 

@@ -146,6 +146,20 @@ namespace PeldeLor.Tests
         }
 
         [Fact]
+        public void AnUncheckedEraseFlashErasesNothing()
+        {
+            ProgramWindow window = Select("ProgrammingPage");
+            Program(window, HexFile((0xC000, Code)));
+            window.Check("Program Flash", false);
+            window.Check("Erase Flash", false);
+            Assert.True(window.Option("Erase Flash->Code Sector").Checked);
+            Program(window, HexFile((0xC000, Code)));
+            window.SelectTab("AdvancedPage");
+            window.Click("Read code flash");
+            Assert.Equal(ProgramWindow.HexRecord(0xC000, 0, Code), window.SaveReadout()[0]);
+        }
+
+        [Fact]
         public void SetNormalModeGivesItsStatus()
         {
             ProgramWindow window = Select("AdvancedPage");
