@@ -160,7 +160,7 @@ namespace IxviTec.Server
             programData.USBVersion5 = 0x0200; // USB version of the EEPROM contents.
             programData.AIsHighCurrent = 0; // compensates for power losses on units with multiple high powered devices
             programData.BIsHighCurrent = 0; // compensates for power losses on units with multiple high powered devices
-            programData.IFAIsFifo = 0; // Configures the dual interface device as a fifo ( as opposed to UART or PouchChip)
+            programData.IFAIsFifo = 0; // Configures the dual interface device as a fifo ( as opposed to UART or fast serial)
             programData.IFAIsFifoTar = 0; // Allows the external master to access to FIFO TX pipe
             programData.IFAIsFastSer = 0; // Chooses the FIFO is synchronous serial mode over UART mode
             programData.AIsVCP = 0; // Configures the FTDI Virtual COM Port (VCP) drivers or D2XX

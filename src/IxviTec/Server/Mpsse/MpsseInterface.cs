@@ -438,7 +438,7 @@ namespace IxviTec.Server.Mpsse
 		}
 
 		/// <summary>
-        /// Checks return code of a FtdChip-API dll call.
+        /// Checks return code of a FTD2XX-API dll call.
 		/// </summary>
 		/// <param name="status">Return code to check.</param>
 		/// <param name="method">Name of method to be called when exception is raised.</param>
