@@ -1862,18 +1862,18 @@ namespace PeldeLor
             ProgrammingMode();
 
             //How to read out: For every sector, read sequentially lines of 32 bytes each, several lines in one transfer
-            int ToReadEEPROM = 0;
+            int LinesToRead = 0;
             for (int i = 0; i < CodeSectorSizes.Length; i++)
             {
-                ToReadEEPROM += CodeSectorSizes[i];
+                LinesToRead += CodeSectorSizes[i];
             }
             // The total line count is used only for progress. For 0xB800: 12287 + 2047 = 14334
             // bytes, /32 gives 447.9, which rounds up to 448 lines.
-            ToReadEEPROM = (int)Math.Ceiling((double)ToReadEEPROM / 32);
+            LinesToRead = (int)Math.Ceiling((double)LinesToRead / 32);
 
             int ActiveAddress = 0;
             int PreparedLines = 0;
-            int WriteFlashLinesInParallelMax = 20;
+            int ReadFlashLinesInParallelMax = 20;
             List<SP49_InterfaceBoard_I2CFrame> AllI2CFrames = new List<SP49_InterfaceBoard_I2CFrame>();
 
             int cntCRCErrors = 0;
@@ -1887,9 +1887,9 @@ namespace PeldeLor
                 while (ActiveAddress < CodeSectorSizes[i])
                 {
                     //Steer the user-updated
-                    if (worker != null) worker.ReportProgress(5 + (int)(PreparedLines * 100.0 / ToReadEEPROM), "Reading line " + PreparedLines + " of " + ToReadEEPROM);
+                    if (worker != null) worker.ReportProgress(5 + (int)(PreparedLines * 100.0 / LinesToRead), "Reading line " + PreparedLines + " of " + LinesToRead);
                     AllI2CFrames.Clear();
-                    for (int j = 0; j < WriteFlashLinesInParallelMax; j++)
+                    for (int j = 0; j < ReadFlashLinesInParallelMax; j++)
                     {
                         //Prepare read-command in one I2CFrame to have as many in one transfer for performance
                         if (ActiveAddress >= CodeSectorSizes[i])
@@ -2063,16 +2063,16 @@ namespace PeldeLor
             ProgrammingMode();
 
             //How to read out: For every sector, read sequentially lines of 32 bytes each, several lines in one transfer
-            int ToReadEEPROM = 0;
+            int LinesToRead = 0;
             for (int i = 0; i < CustSectorSizes.Length; i++)
             {
-                ToReadEEPROM += CustSectorSizes[i];
+                LinesToRead += CustSectorSizes[i];
             }
-            ToReadEEPROM = (int)Math.Ceiling((double)ToReadEEPROM / 32);
+            LinesToRead = (int)Math.Ceiling((double)LinesToRead / 32);
 
             int ActiveAddress = 0;
             int PreparedLines = 0;
-            int WriteFlashLinesInParallelMax = 20;
+            int ReadFlashLinesInParallelMax = 20;
             List<SP49_InterfaceBoard_I2CFrame> AllI2CFrames = new List<SP49_InterfaceBoard_I2CFrame>();
 
             int cntCRCErrors = 0;
@@ -2083,9 +2083,9 @@ namespace PeldeLor
                 while (ActiveAddress < CustSectorSizes[i])
                 {
                     //Steer the user-updated
-                    if (worker != null) worker.ReportProgress(5 + (int)(PreparedLines * 100.0 / ToReadEEPROM), "Reading line " + PreparedLines + " of " + ToReadEEPROM);
+                    if (worker != null) worker.ReportProgress(5 + (int)(PreparedLines * 100.0 / LinesToRead), "Reading line " + PreparedLines + " of " + LinesToRead);
                     AllI2CFrames.Clear();
-                    for (int j = 0; j < WriteFlashLinesInParallelMax; j++)
+                    for (int j = 0; j < ReadFlashLinesInParallelMax; j++)
                     {
                         //Prepare read-command in one I2CFrame to have as many in one transfer for performance
                         if (ActiveAddress >= CustSectorSizes[i])
@@ -2254,16 +2254,16 @@ namespace PeldeLor
             ProgrammingMode();
 
             //How to read out: For every sector, read sequentially lines of 32 bytes each, several lines in one transfer
-            int ToReadEEPROM = 0;
+            int LinesToRead = 0;
             for (int i = 0; i < CustSectorSizes.Length; i++)
             {
-                ToReadEEPROM += CustSectorSizes[i];
+                LinesToRead += CustSectorSizes[i];
             }
-            ToReadEEPROM = (int)Math.Ceiling((double)ToReadEEPROM / 32);
+            LinesToRead = (int)Math.Ceiling((double)LinesToRead / 32);
 
             int ActiveAddress = 0;
             int PreparedLines = 0;
-            int WriteFlashLinesInParallelMax = 20;
+            int ReadFlashLinesInParallelMax = 20;
             List<SP49_InterfaceBoard_I2CFrame> AllI2CFrames = new List<SP49_InterfaceBoard_I2CFrame>();
 
             int cntCRCErrors = 0;
@@ -2274,9 +2274,9 @@ namespace PeldeLor
                 while (ActiveAddress < CustSectorSizes[i])
                 {
                     //Steer the user-updated
-                    if (worker != null) worker.ReportProgress(5 + (int)(PreparedLines * 100.0 / ToReadEEPROM), "Reading line " + PreparedLines + " of " + ToReadEEPROM);
+                    if (worker != null) worker.ReportProgress(5 + (int)(PreparedLines * 100.0 / LinesToRead), "Reading line " + PreparedLines + " of " + LinesToRead);
                     AllI2CFrames.Clear();
-                    for (int j = 0; j < WriteFlashLinesInParallelMax; j++)
+                    for (int j = 0; j < ReadFlashLinesInParallelMax; j++)
                     {
                         //Prepare read-command in one I2CFrame to have as many in one transfer for performance
                         if (ActiveAddress >= CustSectorSizes[i])
@@ -2418,19 +2418,19 @@ namespace PeldeLor
 
             // Lines needed = ceil((offset in line + count) / 32). For example, offset 5 and count
             // 40 give ceil(45/32) = 2 lines (64 bytes).
-            int ToReadEEPROM = (int)Math.Ceiling((double)((adress % 32) + count) / 32);
-            byte[] tmpReadoutCodeFlash = new byte[ToReadEEPROM * 32];
+            int LinesToRead = (int)Math.Ceiling((double)((adress % 32) + count) / 32);
+            byte[] tmpReadoutCodeFlash = new byte[LinesToRead * 32];
 
             int PreparedLines = 0;
 
-            while (PreparedLines < ToReadEEPROM)
+            while (PreparedLines < LinesToRead)
             {
-                int WriteFlashLinesInParallelMax = 10;
+                int ReadFlashLinesInParallelMax = 10;
                 AllI2CFrames.Clear();
-                for (int j = 0; j < WriteFlashLinesInParallelMax; j++)
+                for (int j = 0; j < ReadFlashLinesInParallelMax; j++)
                 {
                     //Prepare read-command in one I2CFrame to have as many in one transfer for performance
-                    if (PreparedLines + j >= ToReadEEPROM)
+                    if (PreparedLines + j >= LinesToRead)
                     {
                         break;
                     }

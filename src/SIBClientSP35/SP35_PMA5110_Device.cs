@@ -936,7 +936,7 @@ namespace SIBClientSP35
         /// <exception cref="InvalidEnumArgumentException"><paramref name="status"/> is not a valid I2C bus status.</exception>
         /// <exception cref="ObjectDisposedException">Instance has been disposed.</exception>
         [CommandScripting("I2C:Bus:Set")]
-        [Obsolete("Use Ic2BusStatus instead.")]
+        [Obsolete("Use I2CBusStatus instead.")]
         public void SetI2CBusStatus(I2CBusStatus status)
         {
             // This goes through the property, so it validates, sends the status and updates the

@@ -1498,7 +1498,7 @@ public class MasterBoard:MarshalByRefObject, IMasterBoard, IDisposable{
 	public void ProgramAndStartFirmwareUwlink(byte[] hexFileContent) {		
 		CheckClosedOrDisposed();
 		if (hexFileContent == null) {
-			throw new ArgumentNullException("hexfileContent");
+			throw new ArgumentNullException("hexFileContent");
 		}
 
 		string tempFile = Path.GetTempFileName();

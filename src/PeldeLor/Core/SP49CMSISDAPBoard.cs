@@ -2096,11 +2096,11 @@ namespace PeldeLor.Core
             //prepare reading
 
             //calc sn line count
-            int sn_lines_64 = (int)Math.Ceiling((addr2 - addr1) * 1.0 / 32);
+            int sn_lines = (int)Math.Ceiling((addr2 - addr1) * 1.0 / 32);
 
             int cout_lines_done = 0;
             int cout_sn_done = 0;
-            int sn_lines_64_addr_cur = addr1;
+            int sn_lines_addr_cur = addr1;
 
             //make new list and store current sn plus marker that indicates already read 
             List<byte> txlist = new List<byte>();
@@ -2113,18 +2113,18 @@ namespace PeldeLor.Core
 
             //read flash in one request
             List<SP49_InterfaceBoard_Library.SP49_InterfaceBoard_I2CFrame> checkreadlist = new List<SP49_InterfaceBoard_Library.SP49_InterfaceBoard_I2CFrame>();
-            for (int i = 0; i <= sn_lines_64 / 10; i++)
+            for (int i = 0; i <= sn_lines / 10; i++)
             {
                 //do progress reporting
                 if (worker != null)
-                    worker.ReportProgress(5 + (int)((cout_lines_done * 100.0) / sn_lines_64), "Reading line " + cout_lines_done + " of " + sn_lines_64);
+                    worker.ReportProgress(5 + (int)((cout_lines_done * 100.0) / sn_lines), "Reading line " + cout_lines_done + " of " + sn_lines);
 
                 checkreadlist.Clear();
 
                 for (int j = 0; j < 10; j++)
                 {
                     //break if last has been reached
-                    if (i * 10 + j >= sn_lines_64)
+                    if (i * 10 + j >= sn_lines)
                         break;
 
                     //create frames
@@ -2132,8 +2132,8 @@ namespace PeldeLor.Core
                     txlist.Add(0xA2);
                     // Addresses fall in 0x1000_0000..0x1000_03FF, so the low 16 bits are
                     // 0x0000..0x03E0 in steps of 32.
-                    txlist.Add((byte)(((sn_lines_64_addr_cur + ((i * 10) * 32) + (j * 32)) / 0x100) & 0xFF));
-                    txlist.Add((byte)((sn_lines_64_addr_cur + ((i * 10) * 32) + (j * 32)) & 0xFF));
+                    txlist.Add((byte)(((sn_lines_addr_cur + ((i * 10) * 32) + (j * 32)) / 0x100) & 0xFF));
+                    txlist.Add((byte)((sn_lines_addr_cur + ((i * 10) * 32) + (j * 32)) & 0xFF));
 
                     ushort crc = SIBMessage.crc16_ccitt(0xFFFF, txlist.ToArray(), txlist.Count);
                     txlist.Add((byte)(crc / 0x100));
@@ -2195,7 +2195,7 @@ namespace PeldeLor.Core
 
                                 for (int k = 0; k < 32; k++)
                                 {
-                                    result.AddDataIncCRC(((int)sn_lines_64_addr_cur) + (int)(((i * 10) * 32) + (j * 32) + k), (byte)checkreadchannel[j * 2 + 1].TransmitBuffer[k + 1], false);
+                                    result.AddDataIncCRC(((int)sn_lines_addr_cur) + (int)(((i * 10) * 32) + (j * 32) + k), (byte)checkreadchannel[j * 2 + 1].TransmitBuffer[k + 1], false);
                                     cout_sn_done++;
                                 }
                             }

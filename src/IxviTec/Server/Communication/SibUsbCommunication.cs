@@ -1070,7 +1070,7 @@ namespace IxviTec.Server.Communication
             // Numbers run from 1024 up to 24577. After 24577 has been handed out, the counter
             // wraps back to 1024, so a reply never takes a number below 1024 that would mark it as
             // an event.
-            const int FastBaudrateCommandTreshold = 24576;
+            const int ApplicationFrameNumberLimit = 24576;
             int frameNumberNew = ApplicationFrameNumberStart;
 
             try
@@ -1090,7 +1090,7 @@ namespace IxviTec.Server.Communication
                         // its number, so its reply still matches the same pending entry.
                         if (frame.FrameNumber == -1)
                         {
-                            if (frameNumberNew > FastBaudrateCommandTreshold)
+                            if (frameNumberNew > ApplicationFrameNumberLimit)
                             {
                                 frameNumberNew = SibUsbCommunication.ApplicationFrameNumberStart;
                             }

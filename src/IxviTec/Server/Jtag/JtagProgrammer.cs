@@ -53,7 +53,7 @@ namespace IxviTec.Server.Jtag {
             this.WriteIR(JPROGRAM, 6, preIrBits, postIrBits, TapStates.RunTestIdle);
             this.WriteIR(CFG_IN, 6, preIrBits, postIrBits, TapStates.RunTestIdle);
 
-            byte[] randomNoise = new byte[] {
+            byte[] configurationWords = new byte[] {
                 0xFF, 0xFF, 0xFF, 0xFF,   // Dummy words
                 0x55, 0x99, 0xAA, 0x66,   // Synch word
                 0x0C,                     // Type 1 write 1 word to command reg.
@@ -66,7 +66,7 @@ namespace IxviTec.Server.Jtag {
                 0x00, 0x00, 0x00, 0x00 };
 
             // 192 bits is exactly the 24 bytes of the array above.
-            this.WriteDR(randomNoise, 192, preDrBits, postDrBits, TapStates.RunTestIdle);
+            this.WriteDR(configurationWords, 192, preDrBits, postDrBits, TapStates.RunTestIdle);
 
             this.WriteIR(JSTART, 6, preIrBits, postIrBits, TapStates.RunTestIdle);
             this.jtag.CycleTck(12);

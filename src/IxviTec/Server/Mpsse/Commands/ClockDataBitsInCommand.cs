@@ -50,13 +50,13 @@ namespace IxviTec.Server.Mpsse.Commands
         {
             // Base opcode for bit-mode reads. 0x04 samples on the negative edge, and 0x08 selects
             // LSB first.
-            int digit0 = 0x22;
+            int opCode = 0x22;
             if (rxEdge == ClockEdge.Negative)
-                digit0 |= 0x04;
+                opCode |= 0x04;
             if (bitOrder == Mpsse.BitOrder.LsbFirst)
-                digit0 |= 0x08;
+                opCode |= 0x08;
 
-            s.WriteByte((byte)digit0);
+            s.WriteByte((byte)opCode);
             // The length byte is bitCount minus one, so bitCount must be 1..8.
             s.WriteByte((byte)(bitCount - 1));
 

@@ -62,18 +62,18 @@ namespace IxviTec.Server.Mpsse.Commands
         {
             // Base opcode for bit-mode in/out. 0x01 drives data on the negative edge, 0x04 samples
             // on the negative edge, and 0x08 selects LSB first.
-            int digit0 = 0x32;
+            int opCode = 0x32;
 
             if (txEdge == ClockEdge.Negative)
-                digit0 |= 0x01;
+                opCode |= 0x01;
 
             if (rxEdge == ClockEdge.Negative)
-                digit0 |= 0x04;
+                opCode |= 0x04;
 
             if (bitOrder == Mpsse.BitOrder.LsbFirst)
-                digit0 |= 0x08;
+                opCode |= 0x08;
 
-            s.WriteByte((byte)digit0);
+            s.WriteByte((byte)opCode);
             // The length byte is bitCount minus one, so bitCount must be 1..8. Only the low
             // bitCount bits of txValue are clocked out.
             s.WriteByte((byte)(bitCount - 1));
