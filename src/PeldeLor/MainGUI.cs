@@ -471,7 +471,7 @@ namespace PeldeLor.Core
 
         private void CodeAdressComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if (CodeAdressComboBox.SelectedIndex >= 0) RaiseInputChanged("CodeAdressComboBox", (UInt32)_StartAdresses[CodeAdressComboBox.SelectedIndex]);
+            if (CodeAdressComboBox.SelectedIndex >= 0) RaiseInputChanged("CodeAdressComboBox", _StartAdresses[CodeAdressComboBox.SelectedIndex]);
         }
 
         private void MainTabControl_SelectedIndexChanged(object sender, EventArgs e)

@@ -367,7 +367,7 @@ namespace PeldeLor
                 for (int i = 0; i < lineStartAddresses.Length; i++)
                 {
                     if (worker != null)
-                        worker.ReportProgress((int)(10 + (double)(i * 1.0 / lineStartAddresses.Length) * 0.4 * 100), "Writing line " + i + " of " + lineStartAddresses.Length);
+                        worker.ReportProgress((int)(10 + (i * 1.0 / lineStartAddresses.Length) * 0.4 * 100), "Writing line " + i + " of " + lineStartAddresses.Length);
 
                     payload = new List<byte>();
                     // Each line is sent as address high byte, address low byte, 32 data bytes, CRC
@@ -401,7 +401,7 @@ namespace PeldeLor
                     {
                         verifyOK = true;
                         if (worker != null)
-                            worker.ReportProgress((int)(50 + (double)(i * 1.0 / lineStartAddresses.Length) * 0.4 * 100), "Reading line " + i + " of " + lineStartAddresses.Length);
+                            worker.ReportProgress((int)(50 + (i * 1.0 / lineStartAddresses.Length) * 0.4 * 100), "Reading line " + i + " of " + lineStartAddresses.Length);
 
                         payload.Clear();
                         payload.Add((byte)(lineStartAddresses[i] / 256 & 0xFF));		// Address high Byte

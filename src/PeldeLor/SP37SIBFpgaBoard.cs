@@ -623,7 +623,7 @@ namespace PeldeLor
                 throw new Exception(
                     "Error after sending Erase Flash command!");
             }
-            if (sp35Device.CheckErased((byte)SectorsToErase) != 0)
+            if (sp35Device.CheckErased(SectorsToErase) != 0)
             {
                 throw new Exception(
                     "Check Erased was not successful!");            

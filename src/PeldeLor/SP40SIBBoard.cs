@@ -1078,7 +1078,7 @@ namespace PeldeLor
                 buffer.Add((byte)((StartAddress / 256) & 0xFF));
                 buffer.Add((byte)((StartAddress % 256) & 0xFF));
                 for (int j = 0; j < 32; j++)
-                    buffer.Add((byte)Backupdata[j]);
+                    buffer.Add(Backupdata[j]);
                 //No checksum to calc with this command
                 //Transmit command
                 buffer.Insert(0, 0x6C);

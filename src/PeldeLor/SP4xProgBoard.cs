@@ -2130,7 +2130,7 @@ namespace PeldeLor
             List<SP4xI2CCommand> I2CCommandList = new List<SP4xI2CCommand>();
             // Rounds the address down to the start of its 32-byte line. For example, 0xC01F
             // becomes 0xC000.
-            int line = ((int)(adress / 32)) * 32;
+            int line = (adress / 32) * 32;
 
             ConnectToSP4xProgBoard(false);
             ProgrammingMode();

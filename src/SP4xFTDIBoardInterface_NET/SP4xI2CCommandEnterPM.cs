@@ -30,7 +30,7 @@ namespace SP4xFTDIBoardInterface_NET
             {
                 // set crc value (from index 1 to byte (n) - 2):
 
-                ushort CRCvalue = (ushort)crc16_ccitt((UInt16)0xFFFF, _TransmitBuffer, 1);
+                ushort CRCvalue = crc16_ccitt((UInt16)0xFFFF, _TransmitBuffer, 1);
 
                 // CRC is stored big-endian in the last two transmit bytes, which would overwrite
                 // both key bytes of this two-byte frame.
@@ -66,7 +66,7 @@ namespace SP4xFTDIBoardInterface_NET
             {
                 // set crc value (from index 1 to byte (n) - 2):
 
-                ushort CRCvalue = (ushort)crc16_ccitt((UInt16)0xFFFF, _TransmitBuffer, 1);
+                ushort CRCvalue = crc16_ccitt((UInt16)0xFFFF, _TransmitBuffer, 1);
 
                 _TransmitBuffer[_BytesToTransmit - 2] = (byte)((CRCvalue >> 8) & 0xFF);
                 _TransmitBuffer[_BytesToTransmit - 1] = (byte)((CRCvalue >> 0) & 0xFF);
@@ -100,7 +100,7 @@ namespace SP4xFTDIBoardInterface_NET
             {
                 // set crc value (from index 1 to byte (n) - 2):
 
-                ushort CRCvalue = (ushort)crc16_ccitt((UInt16)0xFFFF, _TransmitBuffer, 1);
+                ushort CRCvalue = crc16_ccitt((UInt16)0xFFFF, _TransmitBuffer, 1);
 
                 _TransmitBuffer[_BytesToTransmit - 2] = (byte)((CRCvalue >> 8) & 0xFF);
                 _TransmitBuffer[_BytesToTransmit - 1] = (byte)((CRCvalue >> 0) & 0xFF);

@@ -1865,7 +1865,7 @@ public class MasterBoard:MarshalByRefObject, IMasterBoard, IDisposable{
 		CheckClosedOrDisposed();
 		// Port F bit 0 enables VADJ1 and bit 1 enables VADJ2. IDs 1 and 2 are those single-bit
 		// masks. For example, ID 2 tests 0x2.
-		return (GpioRead(GpioPort.PortF) & ((int)voltageSourceId)) == (int) voltageSourceId;
+		return (GpioRead(GpioPort.PortF) & voltageSourceId) == voltageSourceId;
 	}
 
 	public void SetVoltageSourceEnabled(VoltageSourceEntry voltageSource, bool value) {

@@ -27,9 +27,9 @@ namespace PeldeLor.Core
         public const uint FastSIBBaudrate = 153600;
 
         /// <summary>
-        /// The frame terminator bytes; the last byte evaluates to 4.
+        /// The frame terminator bytes: 0x55, DLE, EOT.
         /// </summary>
-        public byte[] SIBEOM = new byte[] { 0x55, 0x10, (byte)2*2 };
+        public byte[] SIBEOM = new byte[] { 0x55, 0x10, 0x04 };
 
         /// <summary>
         /// List of silicon versions that should be programmable

@@ -158,12 +158,12 @@ namespace IxviTec.Server.Communication {
                     // Read in CRC.
                     if ((readByte = this.fs.ReadByte()) == -1)
                         return null;
-                    int readCrc = (int)readByte;
+                    int readCrc = readByte;
 
                     if ((readByte = this.fs.ReadByte()) == -1)
                         return null;
                     // CRC arrives high byte first, matching the encoder.
-                    readCrc = (int)((readCrc << 8) | readByte);
+                    readCrc = (readCrc << 8) | readByte;
 
                     // The CRC covers header, status and payload, in the order they arrived.
                     if (useCrc == true) {
