@@ -23,7 +23,7 @@ namespace SIBClientSP35.Commands
 		/// frame.
 		/// </summary>
 		public I2CWriteCommand(byte[] buffer)
-            : this(0x6C, buffer)
+            : this(I2CWriteCommandCode, buffer)
 		{
             
 		}

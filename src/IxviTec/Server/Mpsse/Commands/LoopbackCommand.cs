@@ -37,7 +37,7 @@ namespace IxviTec.Server.Mpsse.Commands
 		protected internal override void SerializeRequest(Stream s)
 		{
 			// 0x84 connects the loopback and 0x85 disconnects it.
-			s.WriteByte(connectTdiToTdo ? (byte) 0x84 : (byte) 0x85);
+			s.WriteByte(connectTdiToTdo ? LOOPBACK_START : LOOPBACK_END);
 		}
 
 		protected internal override void DeserializeResponse(Stream s)

@@ -37,8 +37,8 @@ namespace IxviTec.Server.Mpsse.Commands
 		{
 			// The high read (0x83) is sent first so its reply arrives first. This matches the
 			// order in DeserializeResponse.
-			s.WriteByte((byte) 0x83);
-			s.WriteByte((byte) 0x81);
+			s.WriteByte(GET_BITS_HIGH);
+			s.WriteByte(GET_BITS_LOW);
 		}
 
 		protected internal override void DeserializeResponse(Stream s)

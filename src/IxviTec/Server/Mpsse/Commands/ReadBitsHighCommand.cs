@@ -36,7 +36,7 @@ namespace IxviTec.Server.Mpsse.Commands
 		protected internal override void SerializeRequest(Stream s)
 		{
 			// 0x83 reads the high port, and one byte comes back.
-			s.WriteByte((byte) 0x83);
+			s.WriteByte(GET_BITS_HIGH);
 		}
 
 		protected internal override void DeserializeResponse(Stream s)

@@ -36,7 +36,7 @@ namespace IxviTec.Server.Mpsse.Commands
 		protected internal override void SerializeRequest(Stream s)
 		{
 			// 0x81 reads the low port, and one byte comes back.
-			s.WriteByte((byte) 0x81);
+			s.WriteByte(GET_BITS_LOW);
 		}
 
 		protected internal override void DeserializeResponse(Stream s)

@@ -29,7 +29,7 @@ namespace IxviTec.Server.Mpsse.Commands
 		protected internal override void SerializeRequest(Stream s)
 		{
 			// 0x87 is the flush opcode. It takes no arguments and gets no reply of its own.
-			s.WriteByte((byte) 0x87);
+			s.WriteByte(SEND_IMMEDIATE);
 		}
 
 		protected internal override void DeserializeResponse(Stream s)

@@ -46,11 +46,11 @@ namespace IxviTec.Server.Mpsse.Commands
 		{
 			// The high port is written first (0x82, value, direction), then the low port (0x80).
 			// Each command's value byte comes before its direction byte.
-			s.WriteByte((byte) 0x82);
+			s.WriteByte(SET_BITS_HIGH);
 			s.WriteByte((byte) ((value >> 8) & 0xFF));
 			s.WriteByte((byte) ((direction >> 8) & 0xFF));
 
-			s.WriteByte((byte) 0x80);
+			s.WriteByte(SET_BITS_LOW);
 			s.WriteByte((byte) (value & 0xFF));
 			s.WriteByte((byte) (direction & 0xFF));
 		}

@@ -43,7 +43,7 @@ namespace IxviTec.Server.Mpsse.Commands
 
 		protected internal override void SerializeRequest(Stream s)
 		{
-			s.WriteByte((byte) 0x82);
+			s.WriteByte(SET_BITS_HIGH);
 			// Only the low 8 bits of each argument are sent, and value must come before direction.
 			s.WriteByte((byte) value);
 			s.WriteByte((byte) direction);

@@ -43,7 +43,7 @@ namespace IxviTec.Server.Mpsse.Commands
 
 		protected internal override void SerializeRequest(Stream s)
 		{
-			s.WriteByte((byte) 0x80);
+			s.WriteByte(SET_BITS_LOW);
 			// Only the low 8 bits are sent, and the board expects value before direction.
 			s.WriteByte((byte) value);
 			s.WriteByte((byte) direction);

@@ -40,7 +40,7 @@ namespace IxviTec.Server.Mpsse.Commands
 			// example, 1 MHz gives 5 and 100 kHz gives 59. The value is sent as 16 bits, low byte
 			// first. A frequency of zero or above 6 MHz gives a divisor that makes no sense.
 			int i = (int) (6000000.0/frequency) - 1;
-			s.WriteByte((byte) 0x86);
+			s.WriteByte(TCK_DIVISOR);
 			s.WriteByte((byte) (i & 0xFF));
 			s.WriteByte((byte) ((i >> 8) & 0xFF));
 		}
