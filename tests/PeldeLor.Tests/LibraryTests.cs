@@ -21,7 +21,7 @@ using Xunit;
 namespace PeldeLor.Tests
 {
     /// <summary>
-    /// The board library's jobs (B1-B9) through its public calls, on SIB V2.0 stand-in boards
+    /// The board library's jobs through its public calls, on SIB V2.0 stand-in boards
     /// (each with an SP35 sub-board) from each test's own settings file.
     /// </summary>
     public class LibraryTests : IDisposable

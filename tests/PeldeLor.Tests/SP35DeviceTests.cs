@@ -80,7 +80,7 @@ namespace PeldeLor.Tests
         }
 
         [Fact]
-        public void C1_ResetLatchesTheModeAndCountsPp2Pulses()
+        public void ResetLatchesTheModeAndCountsPp2Pulses()
         {
             sp.Reset(OperationMode.Test);
             Assert.Equal(OperationMode.Test, sp.OperationMode);
@@ -120,7 +120,7 @@ namespace PeldeLor.Tests
         }
 
         [Fact]
-        public void C2_FlashLinesAndBlocksReadBackInProgramAndTestMode()
+        public void FlashLinesAndBlocksReadBackInProgramAndTestMode()
         {
             byte[] line = Bytes(32, i => i * 7), block = Bytes(70, i => 255 - i);
             foreach (OperationMode mode in new[] { OperationMode.Program, OperationMode.Test })
@@ -151,7 +151,7 @@ namespace PeldeLor.Tests
         }
 
         [Fact]
-        public void C2_ProgramPmaWritesAHexFileThatReadsBackLineByLine()
+        public void ProgramPmaWritesAHexFileThatReadsBackLineByLine()
         {
             byte[] code = Bytes(100, i => i * 3 + 1);
             var hex = new StringBuilder();
@@ -187,7 +187,7 @@ namespace PeldeLor.Tests
         }
 
         [Fact]
-        public void C2_FlashCrcCheckPassesOverProgrammedLinesAndFailsAfterAChange()
+        public void FlashCrcCheckPassesOverProgrammedLinesAndFailsAfterAChange()
         {
             sp.Reset(OperationMode.Program);
             sp.EraseSectors(3);
@@ -214,7 +214,7 @@ namespace PeldeLor.Tests
         }
 
         [Fact]
-        public void C2_CodeLockStatusAndMargin()
+        public void CodeLockStatusAndMargin()
         {
             sp.Reset(OperationMode.Program);
             sp.EraseSectors(3);
@@ -237,7 +237,7 @@ namespace PeldeLor.Tests
         }
 
         [Fact]
-        public void C3_MeasurementsInBothModesGiveTheValuesComputedFromTheRawSettings()
+        public void MeasurementsInBothModesGiveTheValuesComputedFromTheRawSettings()
         {
             // boards.conf SIB20001: raw_v 3000 mV, raw_t 750 (25 degC), raw_a 1000, raw_p 2300
             sp.Reset(OperationMode.Program);
@@ -261,7 +261,7 @@ namespace PeldeLor.Tests
         }
 
         [Fact]
-        public void C4_PmaGpioWritesReadBackAndPulsesCount()
+        public void PmaGpioWritesReadBackAndPulsesCount()
         {
             sp.PmaGpioDirectionWrite(0x3FF, 0x2A5);
             Assert.Equal(0x2A5, sp.PmaGpioDirectionRead());
@@ -277,7 +277,7 @@ namespace PeldeLor.Tests
         }
 
         [Fact]
-        public void C5_I2CReachesTheChipAndTheBoardsOwnSlave()
+        public void I2CReachesTheChipAndTheBoardsOwnSlave()
         {
             sp.Reset(OperationMode.Test);
             sp.I2CBaudrate = 400;
@@ -298,7 +298,7 @@ namespace PeldeLor.Tests
         }
 
         [Fact]
-        public void C5_SpiUartAndLf()
+        public void SpiUartAndLf()
         {
             BlockingCollection<EventArgs> events = Listen();
             sp.SpiEnable();
@@ -324,7 +324,7 @@ namespace PeldeLor.Tests
         }
 
         [Fact]
-        public void C5_UartEnableReachesTheBoard()
+        public void UartEnableReachesTheBoard()
         {
             BlockingCollection<EventArgs> events = Listen();
             sp.IsUartEnabled = false;
@@ -338,7 +338,7 @@ namespace PeldeLor.Tests
         }
 
         [Fact]
-        public void C6_DebugMemoryPcAndSteps()
+        public void DebugMemoryPcAndSteps()
         {
             LoadCode();
             var pma = (IPMA5110Device)sp;        // XDATA access is declared there, on the same device
@@ -366,7 +366,7 @@ namespace PeldeLor.Tests
         }
 
         [Fact]
-        public void C7_BreakpointsStopTheRunAndRaiseTheEvent()
+        public void BreakpointsStopTheRunAndRaiseTheEvent()
         {
             LoadCode();
             BlockingCollection<EventArgs> events = Listen();
@@ -395,7 +395,7 @@ namespace PeldeLor.Tests
         }
 
         [Fact]
-        public void C8_SelfTestsAndRevisionNumbers()
+        public void SelfTestsAndRevisionNumbers()
         {
             // The checks leave their one-byte result (0 = as expected) on the bus for an I2C read.
             sp.Reset(OperationMode.Test);

@@ -1218,7 +1218,7 @@ namespace PeldeLor.Core
             // staying in it.
             byte[] rawdata = ReadMemory(0x1000_3C00, 6);
 
-            //WORKAROUND for BHF18H-13511, ensure start and end values are correct
+            //WORKAROUND: ensure start and end values are correct
 
             int starta = ((rawdata[1] & 0xF0) >> 4) + 1;
             int startb = ((rawdata[1] & 0x0F));
@@ -1592,7 +1592,7 @@ namespace PeldeLor.Core
 
             byte[] rawdata = ReadMemory(0x1000_3C00, 6);
 
-            //WORKAROUND for BHF18H-13511, ensure start and end values are correct
+            //WORKAROUND: ensure start and end values are correct
 
             int starta = ((rawdata[1] & 0xF0) >> 4) + 1;
             int stopaddr = 0x1000_5400; //dirty hardcoded stoptaddress ignoring endadress from Customer sector from rawdata
@@ -1837,7 +1837,7 @@ namespace PeldeLor.Core
 
             byte[] rawdata = ReadMemory(0x1000_3C00, 6);
 
-            //WORKAROUND for BHF18H-13511, ensure start and end values are correct
+            //WORKAROUND: ensure start and end values are correct
 
             int starta = ((rawdata[1] & 0xF0) >> 4) + 1;
             int stopb = ((rawdata[1] & 0x0F));
