@@ -166,9 +166,9 @@ namespace IxviTec.Server.Mpsse.Jtag.Commands
         }
 
         /// <summary>
-        /// Puts the partial last byte together after execution. This relies on the fixed order of
-        /// the sub-commands: the bits-in command, if any, is second to last and the state change is
-        /// last.
+        /// Puts the partial last byte together after execution. When a bit is held back for the
+        /// exit, this relies on the fixed order of the sub-commands: the bits-in command, if any, is
+        /// second to last and the state change is last.
         /// </summary>
         protected override void HandleResponse()
         {

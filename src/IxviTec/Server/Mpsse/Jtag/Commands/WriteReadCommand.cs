@@ -161,8 +161,9 @@ namespace IxviTec.Server.Mpsse.Jtag.Commands
 
 
         /// <summary>
-        /// Fills in the last, partial byte of tdoBuffer. This relies on the sub-command order built
-        /// in PrepareCommand: the partial-bits read second to last, then the exit move last.
+        /// Fills in the last, partial byte of tdoBuffer. When a bit is held back for the exit, this
+        /// relies on the sub-command order built in PrepareCommand: the partial-bits read second to
+        /// last, then the exit move last.
         /// </summary>
         protected override void HandleResponse()
         {
