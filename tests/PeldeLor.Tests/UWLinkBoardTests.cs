@@ -245,7 +245,7 @@ namespace PeldeLor.Tests
         {
             // Subboards without a sensor: the UWLink refuses their I2C transfers.
             string settings = Path.GetTempFileName();
-            File.WriteAllText(settings, "[board]\nkind = uwlink\nserial = UWEMPTY40\nsubboard = SP400000\n[board]\nkind = uwlink\nserial = UWEMPTY37\nsubboard = SP370000\n");
+            File.WriteAllText(settings, "[board]\nkind = uwlink\nserial = UWEMPTY40\nsubboard = SP400000\n[board]\nkind = uwlink\nserial = UWEMPTY37\nsubboard = SP370000\n[board]\nkind = uwlink\nserial = UWOTHER\nsubboard = SP990000\n");
             ProgramWindow window = ProgramWindow.Instance;
             try
             {
@@ -260,6 +260,11 @@ namespace PeldeLor.Tests
                     messages.AddRange(window.TakeMessages());
                 }
                 Assert.Equal(new List<string> { "Error: Operation ended with error: Could not set SP40 to Programming-Mode!", "Error: Operation ended with error: Could not send read flash-line command!" }, messages);
+
+                // A subboard that no board class knows: its information is shown, and no feature offered.
+                Select("UWLink: UWOTHERA");
+                Assert.Equal("SP990000", window.Info("SubboardInfoGrid", "ID"));
+                Assert.Empty(window.FeatureButtons());
             }
             finally
             {

@@ -749,7 +749,7 @@ namespace PeldeLor.Core
                     _GuiInstance.OfferStartAdresses(_ProgMainboard.Startadresses);
                 }
             }
-            else
+            else if (SelectedMainBoard is SP49BoardDevice)
             {
                 // The SP49 jumper hint is shown only for a CMSIS-DAP mainboard whose subboard
                 // matched none of the known IDs.
