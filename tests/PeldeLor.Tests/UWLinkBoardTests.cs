@@ -82,18 +82,19 @@ namespace PeldeLor.Tests
                 Assert.Equal(description, window.Info("SubboardInfoGrid", "Description"));
 
                 string edited = "Edited " + DateTime.Now.Ticks;
-                WriteSubboardInfo(window, new Dictionary<string, string> { { "Description", edited } });
+                WriteSubboardInfo(window, new Dictionary<string, string> { { "Description", edited }, { "PushButton", "01 02" }, { "EepromFirmware", "0A" }, { "Type", "ModuleBoard" } });
                 Assert.Equal("Writing Subboard Eeprom successful", window.Status());
 
                 Select(board);
                 Assert.Equal(edited, window.Info("SubboardInfoGrid", "Description"));
+                Assert.Equal(new[] { "01 02", "0A", "ModuleBoard" }, new[] { "PushButton", "EepromFirmware", "Type" }.Select(field => window.Info("SubboardInfoGrid", field)));
                 Assert.Equal(board.Substring(8, 8) + "-1", window.Info("SubboardInfoGrid", "BoardSerialNumber"));
                 Assert.Empty(window.TakeMessages());
             }
             finally
             {
                 Select(board);
-                WriteSubboardInfo(window, new Dictionary<string, string> { { "Description", description } });
+                WriteSubboardInfo(window, new Dictionary<string, string> { { "Description", description }, { "PushButton", "" }, { "EepromFirmware", "" }, { "Type", "Unknown" } });
             }
         }
 

@@ -156,7 +156,12 @@ namespace PeldeLor.Core
                         continue;
 
                     case 0x12:
-                        continue;
+                        PushButton = new byte[length];
+                        for (int Idx = 0; Idx < PushButton.Length; Idx++)
+                        {
+                            PushButton[Idx] = _BoardInfo[valueOffset + Idx];
+                        }
+                        break;
 
                     case 0x14:
                         continue;
@@ -289,6 +294,22 @@ namespace PeldeLor.Core
                             strTemp += ((char)_BoardInfo[Idx]).ToString();
                         }
                         BoardTypeMinor = strTemp;
+                        break;
+
+                    case 0x18:
+                        EepromFirmware = new byte[length];
+                        for (int Idx = 0; Idx < EepromFirmware.Length; Idx++)
+                        {
+                            EepromFirmware[Idx] = _BoardInfo[valueOffset + Idx];
+                        }
+                        break;
+
+                    case 0x19:
+                        Type = BoardType.Unknown;
+                        if (length == 1)
+                        {
+                            Type = (BoardType)_BoardInfo[valueOffset];
+                        }
                         break;
                 }
             }//while Next tag is board info tag
@@ -659,8 +680,6 @@ namespace PeldeLor.Core
                         retdata.Add((byte)strTemp[Idx]);
                     }
                 }
-                // Tags 0x12 (push button), 0x18 and 0x19 are written here, but Decode does not
-                // read them back into the fields.
                 if (EepromFirmware != null)
                 {
                     retdata.Add(0x18);
