@@ -2381,6 +2381,9 @@ namespace SIBClientSP35
         private void ProgramPmaCore(IntelHexFile hexFile)
         {
             byte[] programData = hexFile.GetProgramData();
+            // An image that ends below 0x4000 is written whole from flash address 0x4000; of a
+            // larger one the first 0x4000 bytes are skipped.
+            int sourceOffset = programData.Length < 0x4000 ? 0 : 0x4000;
 
             // One transaction collects the whole erase, write and verify sequence, so nothing
             // reaches the board until Execute is called further down.
@@ -2401,7 +2404,7 @@ namespace SIBClientSP35
                 this.EraseSectors(3, finalTransaction);
                 if (programData.Length < 0x4000)
                 {
-                    this.FlashBlockWrite(0x4000, programData, 0x4000, programData.Length, finalTransaction);
+                    this.FlashBlockWrite(0x4000, programData, 0, programData.Length, finalTransaction);
                 }
                 else
                 {
@@ -2411,17 +2414,17 @@ namespace SIBClientSP35
                 }
 
                 //// skip first sector because it contains mirrored area and would not allow updating data anymore
-                this.FlashBlockRead(0x4000, programData.Length - 0x4000, finalTransaction);
+                this.FlashBlockRead(0x4000, programData.Length - sourceOffset, finalTransaction);
 
                 // The index picks the fifth queued result, the FlashBlockRead. The commands queued
                 // before it are two SetIdataBlock calls, EraseSectors and FlashBlockWrite.
                 // Inserting or removing a queued command before the read shifts this index.
                 byte[] actual = (byte[])finalTransaction.Execute(this.Timeout)[4];
-                // This compares the read-back bytes with the image from offset 0x4000 onward.
-                // actual[0] corresponds to programData[0x4000].
-                for (int i = 0; i < programData.Length - 0x4000; i++)
+                // This compares the read-back bytes with the image from sourceOffset onward.
+                // actual[0] corresponds to programData[sourceOffset].
+                for (int i = 0; i < programData.Length - sourceOffset; i++)
                 {
-                    if (programData[0x4000 + i] != actual[i])
+                    if (programData[sourceOffset + i] != actual[i])
                     {
                         throw new ApplicationException("Verify flash failed.");
                     }
@@ -2440,7 +2443,7 @@ namespace SIBClientSP35
             // skip first sector because it contains ROM lock information
             if (programData.Length < 0x4000)
             {
-                this.FlashBlockWrite(0x4000, programData, 0x4000, programData.Length, finalTransaction);
+                this.FlashBlockWrite(0x4000, programData, 0, programData.Length, finalTransaction);
             }
             else
             {
@@ -2450,7 +2453,7 @@ namespace SIBClientSP35
                 this.FlashBlockWrite(0x4000, programData, 0x4000, programData.Length - 0x4000, finalTransaction);
             }
 
-            this.FlashBlockRead(0x4000, programData.Length - 0x4000, false, finalTransaction);
+            this.FlashBlockRead(0x4000, programData.Length - sourceOffset, false, finalTransaction);
 
             // Every command queued on finalTransaction runs here in one batch, and results come
             // back in queue order. Index 0 is EraseSectors, 1 is ReadStatus, 2 is CheckErased, 3
@@ -2472,9 +2475,9 @@ namespace SIBClientSP35
 
             {
                 byte[] actual = (byte[])results[4];
-                for (int i = 0; i < programData.Length - 0x4000; i++)
+                for (int i = 0; i < programData.Length - sourceOffset; i++)
                 {
-                    if (programData[0x4000 + i] != actual[i])
+                    if (programData[sourceOffset + i] != actual[i])
                     {
                         throw new ApplicationException("Verify flash failed.");
                     }

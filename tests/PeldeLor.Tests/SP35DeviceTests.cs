@@ -179,6 +179,16 @@ namespace PeldeLor.Tests
                 sp.EraseSectors(3);
                 Assert.Null(board.ExecuteCommandSequence("@BOARD0:ProgramPma \"" + path + "\""));
                 Assert.Equal(code.Take(32), sp.FlashLineRead(0x4000));
+
+                // An image that ends below 0x4000 is written whole from 0x4000.
+                File.WriteAllText(path, ":040000001122334452\n:00000001FF\n");
+                foreach (OperationMode mode in new[] { OperationMode.Program, OperationMode.Test })
+                {
+                    sp.Reset(mode);
+                    sp.EraseSectors(3);
+                    sp.ProgramPma(path);
+                    Assert.Equal(new byte[] { 0x11, 0x22, 0x33, 0x44 }, sp.FlashLineRead(0x4000).Take(4));
+                }
             }
             finally
             {
